@@ -1066,7 +1066,7 @@ public class GridControllerV2 : MonoBehaviour
 
             // A special swapped with a colour bomb turns every piece of its colour into the same
             // special before they are all destroyed.
-            if (piecesGrid[end.x, end.y].type != PieceControllerV2.Type.Normal)
+            if (piecesGrid[end.x, end.y].type != PieceControllerV2.Type.None)
             {
                 matchedJewels = ChangeJewelsInListToSameType(piecesGrid[end.x, end.y], GetJewelsByColor(piecesGrid[end.x, end.y]));
             }
@@ -1101,7 +1101,7 @@ public class GridControllerV2 : MonoBehaviour
         {
             GS.Moves -= 1;
 
-            if (piecesGrid[start.x, start.y].type != PieceControllerV2.Type.Normal)
+            if (piecesGrid[start.x, start.y].type != PieceControllerV2.Type.None)
             {
                 matchedJewels = ChangeJewelsInListToSameType(piecesGrid[start.x, start.y], GetJewelsByColor(piecesGrid[start.x, start.y]));
             }

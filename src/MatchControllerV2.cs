@@ -64,7 +64,7 @@ public class MatchControllerV2 : MonoBehaviour {
                 pieceIsBomb = false;
             }
 
-            piece.SetType (PieceControllerV2.Type.FullCross, true, false);
+            piece.SetType ((int) PieceControllerV2.Type.Bomb_A, true, false);
             // If any matched cell has a carpet, carpet is spread to every matched cell.
             if (LookForCarpetInList (allMatchedJewelsSameAsChangedJewel)) {
                 ChangeTilesWithCarpetInList (allMatchedJewelsSameAsChangedJewel);
@@ -106,9 +106,9 @@ public class MatchControllerV2 : MonoBehaviour {
             // A line of exactly 4 along the second index gives a Horizontal piece. Otherwise the 4
             // lies along the first index and gives a Vertical piece.
             if (horizontalMatch.Count == 4) {
-                piece.SetType (PieceControllerV2.Type.Horizontal, true, false);
+                piece.SetType ((int) PieceControllerV2.Type.Bomb_H, true, false);
             } else { //Vertical Bomb
-                piece.SetType (PieceControllerV2.Type.Vertical, true, false);
+                piece.SetType ((int) PieceControllerV2.Type.Bomb_V, true, false);
             }
             foreach (PieceControllerV2 piece1 in allMatchedJewelsSameAsChangedJewel) {
                 if (piece1 != piece) {
@@ -139,7 +139,7 @@ public class MatchControllerV2 : MonoBehaviour {
             if (LookForCarpetInList (horizontalMatch)) {
                 ChangeTilesWithCarpetInList (horizontalMatch);
             }
-            piece.SetType (PieceControllerV2.Type.ColorBomb, true, false);
+            piece.SetType ((int) PieceControllerV2.Type.ColorBomb, true, false);
             foreach (PieceControllerV2 piece1 in allMatchedJewelsSameAsChangedJewel) {
                 if (piece1 != piece) {
                     if (piece1.IsJewelABomb ()) {
@@ -284,7 +284,7 @@ public class MatchControllerV2 : MonoBehaviour {
                     GCv2.jewelsListsForTileSpecials.Add (piece.position);
                 GCv2.DestroyNormalAndBackgroundSpecials ();
                 //Add Special Piece
-                HMatch.centerPiece[j].SetType (PieceControllerV2.Type.ColorBomb, true, false);
+                HMatch.centerPiece[j].SetType ((int) PieceControllerV2.Type.ColorBomb, true, false);
                 //look for Carpet event
                 if (LookForCarpetInList (HMatch.piecesInMatch[j])) {
                     ChangeTilesWithCarpetInList (HMatch.piecesInMatch[j]);
@@ -310,7 +310,7 @@ public class MatchControllerV2 : MonoBehaviour {
                     GCv2.jewelsListsForTileSpecials.Add (piece.position);
                 GCv2.DestroyNormalAndBackgroundSpecials ();
                 numberOfPiece += VMatch.piecesInMatch[j].Count;
-                VMatch.centerPiece[j].SetType (PieceControllerV2.Type.ColorBomb, true, false);
+                VMatch.centerPiece[j].SetType ((int) PieceControllerV2.Type.ColorBomb, true, false);
                 if (LookForCarpetInList (VMatch.piecesInMatch[j])) {
                     ChangeTilesWithCarpetInList (VMatch.piecesInMatch[j]);
                 }
@@ -337,7 +337,7 @@ public class MatchControllerV2 : MonoBehaviour {
                 GCv2.DestroyNormalAndBackgroundSpecials ();
                 if (LTMatch.piecesInMatch.Count > 0) {
                     numberOfPiece += LTMatch.piecesInMatch.Count;
-                    LTMatch.centerPiece.SetType (PieceControllerV2.Type.FullCross, true, false);
+                    LTMatch.centerPiece.SetType ((int) PieceControllerV2.Type.Bomb_A, true, false);
 
                     if (LookForCarpetInList (LTMatch.piecesInMatch)) {
                         ChangeTilesWithCarpetInList (LTMatch.piecesInMatch);
@@ -365,7 +365,7 @@ public class MatchControllerV2 : MonoBehaviour {
                     GCv2.jewelsListsForTileSpecials.Add (piece.position);
                 GCv2.DestroyNormalAndBackgroundSpecials ();
                 numberOfPiece += HMatch.piecesInMatch[j].Count;
-                HMatch.centerPiece[j].SetType (PieceControllerV2.Type.Vertical, true, false);
+                HMatch.centerPiece[j].SetType ((int) PieceControllerV2.Type.Bomb_V, true, false);
 
                 if (LookForCarpetInList (HMatch.piecesInMatch[j])) {
                     ChangeTilesWithCarpetInList (HMatch.piecesInMatch[j]);
@@ -392,7 +392,7 @@ public class MatchControllerV2 : MonoBehaviour {
                 if (LookForCarpetInList (VMatch.piecesInMatch[j])) {
                     ChangeTilesWithCarpetInList (VMatch.piecesInMatch[j]);
                 }
-                VMatch.centerPiece[j].SetType (PieceControllerV2.Type.Horizontal, true, false);
+                VMatch.centerPiece[j].SetType ((int) PieceControllerV2.Type.Bomb_H, true, false);
                 foreach (PieceControllerV2 piece in VMatch.piecesInMatch[j]) {
                     if (piece != VMatch.centerPiece[j]) {
                         if (piece.IsJewelABomb ()) {

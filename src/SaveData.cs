@@ -707,7 +707,7 @@ public class SaveData : MonoBehaviour
         {
             int timeLeft = (int)(chest.endUnixTime - chest.currentUnixTime);
             time.GetComponent<Timer>().PrintTimeAndFill(timeLeft);
-            time.GetComponent<Timer>().Reload();
+            time.GetComponent<Timer>().Reload(false);
         }
     }
     public TimeOfSpecialOffers GetChest()

@@ -574,6 +574,9 @@ public class TileInfoV2 : MonoBehaviour
             position.x, position.y, isPlayable, isSpawnPoint, isUnderTileThatCantBeFill, isTheLowestTile, canBeFilled, foregroundSpecialObjects[0].State);
     }
 
+    // The layer numbers the type arguments take: tile 0, background 1 (Back), foreground 2.
+    public enum DefaultSpecialType { Back = 1 }
+
     /// <summary>
     /// This is a struct held in arrays, so it is always changed through the array element; changes
     /// made to a copy would be lost.

@@ -1,0 +1,37 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// One coin of a reward: waits, flies to the coins counter (tag "Coins"), pays its value into
+/// SaveData there and destroys itself. The callers pay the reward only through these coins.
+/// </summary>
+public class CoinObject : MonoBehaviour
+{
+    private int value;
+
+    public void SetCoin(int value, float delay, float time)
+    {
+        this.value = value;
+        StartCoroutine(FlyToCounter(delay, time));
+    }
+
+    private IEnumerator FlyToCounter(float delay, float time)
+    {
+        yield return new WaitForSeconds(delay);
+
+        GameObject counter = GameObject.FindGameObjectWithTag("Coins");
+        Vector3 velocity = Vector3.zero;
+
+        // A quarter of the flight time as smoothing brings the coin within a fraction of a
+        // percent of the counter by the end of the flight, easing out as it arrives.
+        for (float t = 0f; counter != null && t < time; t += Time.deltaTime)
+        {
+            transform.position = Vector3.SmoothDamp(transform.position, counter.transform.position, ref velocity, time / 4f);
+            yield return null;
+        }
+
+        // The setter refreshes every coins counter.
+        GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().coins.Value += value;
+        Destroy(gameObject);
+    }
+}
