@@ -68,6 +68,11 @@ public static class Player
         {
             o.WriteLine("error: bad arguments for " + w[0]);
         }
+        catch (Exception e)
+        {
+            Engine.Errors.Add(e.ToString());
+            o.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
+        }
         return true;
     }
 
@@ -104,7 +109,7 @@ public static class Player
         var b = buttons.FirstOrDefault(x => x.name == name)
              ?? buttons.FirstOrDefault(x => x.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
         if (b == null) { o.WriteLine("error: no button " + name); return; }
-        b.onClick.Invoke();
+        b.Press();
         Engine.Frame();
     }
 

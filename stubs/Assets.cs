@@ -6,21 +6,18 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; }
-        public TextAsset() : this("") { }
         public TextAsset(string text) => this.text = text ?? "";
         public override string ToString() => text;
     }
 
     public class Sprite : Object
     {
-        protected Sprite() { }
         public Sprite(string name) => this.name = name;
     }
 
     public class AudioClip : Object
     {
         public float length { get; }
-        protected AudioClip() { }
         public AudioClip(string name, float length = 1f)
         {
             this.name = name;

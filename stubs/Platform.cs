@@ -70,7 +70,7 @@ namespace UnityEngine
     public static class Input
     {
         static bool mouseHeld, mouseDown, mouseUp;
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount { get; private set; }
@@ -80,7 +80,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         // The stand-in's own setters, for the player.
         public static void SetMouse(bool pressed, Vector3 position)
@@ -94,7 +93,7 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool isHeld)
         {
             if (isHeld && held.Add(key)) down.Add(key);
-            if (!isHeld && held.Remove(key)) up.Add(key);
+            if (!isHeld) held.Remove(key);
         }
 
         public static void SetTouchCount(int n) => touchCount = Math.Max(0, n);
@@ -103,7 +102,6 @@ namespace UnityEngine
         {
             mouseDown = mouseUp = false;
             down.Clear();
-            up.Clear();
         }
     }
 
