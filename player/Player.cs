@@ -88,10 +88,14 @@ public static class Player
         return true;
     }
 
-    /// <summary>A button a person can tap: visible, enabled, interactable, under no CanvasGroup that blocks it.</summary>
+    /// <summary>A button a person can tap: visible, enabled, interactable, under no CanvasGroup that blocks it
+    /// and not behind the scene's fader.</summary>
     public static bool Pressable(Button b)
     {
         if (b == null || !b.isActiveAndEnabled || !b.interactable || !Visible(b.gameObject)) return false;
+        // The scene's fader covers the screen and takes the taps while it blocks raycasts.
+        var fader = GameObject.FindGameObjectWithTag("Transition")?.GetComponent<CanvasGroup>();
+        if (fader != null && fader.blocksRaycasts) return false;
         for (Transform t = b.transform; t != null; t = t.parent)
         {
             var cg = t.GetComponent<CanvasGroup>();
