@@ -25,7 +25,7 @@ public static class ShopScene
             .Set("skeletonAnimationIdle", Anims("idle", 3))
             .Set("skeletonAnimationWow", Anims("wow", 2));
 
-        var boosters = B.Sprites("booster", 6);
+        var boosters = Boosters();
         var items = B.Obj("Items", root);
         items.tag = "Items";
         var chests = B.Obj("Chests", root);
@@ -90,7 +90,8 @@ public static class ShopScene
                 .Set("cg", go.GetComponent<CanvasGroup>())
                 .Set("openChestPanel", opening)
                 .Set("percentage", percentage);
-            buy.OnClick(chest, "OpenChest");
+            // The opening's rising pulse: nothing in the scripts starts it, the button does once the panel is on.
+            buy.OnClick(chest, "OpenChest").OnClick(panel, "StartCoroutine", "PlayPulseSound");
             // A sparkle drifting up beside the chest; endPosition as the editor's OnValidate stored it.
             var sparkle = B.Obj("Chest" + i + "Sparkle", go.transform, typeof(Image));
             sparkle.transform.localPosition = new Vector3(60f, 0f, 0f);
@@ -114,6 +115,9 @@ public static class ShopScene
 
         root.gameObject.AddComponent<Shop>().Set("bonusItems", items).Set("chestItems", chests);
     }
+
+    /// <summary>The booster pictures, types 0..5; the Wheel scene shows them too.</summary>
+    internal static Sprite[] Boosters() => System.Array.ConvertAll(new[] { "bomb", "hammer", "saw", "slingshot", "spectrum", "wand" }, B.Sprite);
 
     static AnimationReferenceAsset[] Anims(string name, int n)
     {

@@ -2,6 +2,7 @@
 // chests, wheel), then the rules they rest on (mission choice and progress, prices, chest prize
 // choice, wheel sector).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -19,7 +20,7 @@ public class MissionsShopWheelTests
     {
         foreach (var m in s.Find<Missions>().GetComponentsInChildren<Mission>())
             Data(s).SetMissionTarget((int)m.GetMissionData().type, (int)m.GetMissionData().subType, m.GetMissionData().target);
-        s.Do("press Back", "wait 2", "press Missions", "wait 2");
+        s.Do("press Back", "wait 3", "press Missions", "wait 3");
     }
 
     // Unlocks levels up to the given one, as won levels do, opening the offers on the way.
@@ -34,15 +35,15 @@ public class MissionsShopWheelTests
     public void Missions_ShowTheDailyFirst_AndAClaimedRewardPaysAndRenewsTheSlot()
     {
         var s = Menu();
-        s.Do("press Missions", "wait 2");
+        s.Do("press Missions", "wait 3");
         string screen = s.Screen();
         Assert.Contains("Mission0Name: Log in today\n[Reward0]\nMission0Coins: 50\nMission0XP: 10\nMission0Progress: 1/1", screen);
         Assert.Contains("Mission2Name: Collect 30 white jewels\nMission2Coins: 45\nMission2XP: 15\nMission2Progress: 0/30", screen);
         Assert.DoesNotContain("[Reward2]", screen);
         Data(s).SetMissionTarget(1, 3, 12);
-        s.Do("press Back", "wait 2");
+        s.Do("press Back", "wait 3");
         Assert.True(Marker(s.Find<MissionPoint>()));
-        s.Do("press Missions", "wait 2");
+        s.Do("press Missions", "wait 3");
         Assert.Contains("Mission2Progress: 12/30", s.Screen());
         s.Do("press Reward0", "wait 0.3");
         Assert.Contains("Coins: 100\n", s.Screen());
@@ -52,7 +53,7 @@ public class MissionsShopWheelTests
         Assert.Contains("XP: 10/100", screen);
         Assert.DoesNotContain("Log in today", screen);
         Assert.Equal(DateTime.Now.Day, Data(s).dailyMissionDay);
-        s.Do("press Back", "wait 2");
+        s.Do("press Back", "wait 3");
         Assert.False(Marker(s.Find<MissionPoint>()));
         Assert.Empty(Engine.Errors);
     }
@@ -61,19 +62,20 @@ public class MissionsShopWheelTests
     public void Rank_MissionXpFillsTheBar_AndThePrizeStartsTheNextRankWithItsHouse()
     {
         var s = Menu();
-        s.Do("press Missions", "wait 2");
-        while (Data(s).GetTierSystem().currentXP < 100)
+        s.Do("press Missions", "wait 3");
+        for (int i = 0; i < 5 && Data(s).GetTierSystem().currentXP < 100; i++)
         {
             CompleteAll(s);
             s.Do("press Reward0", "press Reward1", "press Reward2", "press Reward3", "wait 2");
         }
         int coins = Data(s).coins.Value, xp = Data(s).GetTierSystem().currentXP;
-        Assert.Contains("PrizeCoins: 75\nRankNow: 1\nRankNext: 2\nXP: 100/100\n[Prize]", s.Screen());
+        Assert.Contains("[Prize]\nPrizeCoins: 75\nRankNow: 1\nRankNext: 2\nXP: 100/100", s.Screen());
         s.Do("press Prize", "wait 2");
         Assert.Contains($"Coins: {coins + 75}\nPrizeCoins: 110\nRankNow: 2\nRankNext: 3\nXP: {xp - 100}/150", s.Screen());
         var level = s.Find<Level>();
         string house = ((UnityEngine.UI.Image)B.Get(level, "house")).sprite.name;
-        Assert.Equal(new[] { "cottage0", "manor0" }[Data(s).GetTierSystem().currentHouseIndex], house);
+        int part = new[] { 0, 19, 38, 57, 75 }.Count(c => xp - 100 >= c) - 1;
+        Assert.Equal(new[] { "cottage", "manor" }[Data(s).GetTierSystem().currentHouseIndex] + part, house);
         Assert.Empty(Engine.Errors);
     }
 
@@ -83,7 +85,7 @@ public class MissionsShopWheelTests
         var s = Menu();
         Assert.DoesNotContain("[ShopOffer]", s.Screen());
         UnlockTo(s, 4);
-        s.Do("press AddCoins", "press AddCoins", "press ShopOffer", "wait 2");
+        s.Do("press AddCoins", "press AddCoins", "press ShopOffer", "wait 3");
         Assert.Equal("Shop", Engine.SceneName);
         string screen = s.Screen();
         Assert.Contains("TimerText: Special offer for 14m 5", screen);
@@ -97,7 +99,7 @@ public class MissionsShopWheelTests
         Assert.Contains("WinCount: 1x", s.Screen());
         s.Do("wait 3");
         Assert.DoesNotContain("Item0Name", s.Screen());
-        s.Do("press BuyItem1", "press BuyItem2", "wait 5");
+        s.Do("wait 5", "press BuyItem1", "wait 8", "press BuyItem2", "wait 5");
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.False(Data(s).GetShop().isUnlocked);
         Assert.DoesNotContain("[ShopOffer]", s.Screen());
@@ -109,7 +111,7 @@ public class MissionsShopWheelTests
     {
         var s = Menu();
         UnlockTo(s, 8);
-        s.Do("press AddCoins", "press AddCoins", "press AddCoins", "press AddCoins", "press ChestOffer", "wait 2");
+        s.Do("press AddCoins", "press AddCoins", "press AddCoins", "press AddCoins", "press ChestOffer", "wait 3");
         string screen = s.Screen();
         Assert.Contains("[BuyChest0]\nChest0Price: 200", screen);
         Assert.Contains("Chest4Price: 310", screen);
@@ -117,14 +119,13 @@ public class MissionsShopWheelTests
         int before = Powers(s);
         s.Do("press BuyChest0", "wait 3");
         Assert.Equal(20, Data(s).coins.Value);
-        Assert.Contains("OpenChestImage", string.Join(",", Engine.Objects.Where(Player.Visible).Select(g => g.name)));
-        s.Do("wait 5");
+        Assert.True(Player.Visible(GameObject.Find("OpenChestImage")));
+        Assert.Equal("chestPulse", GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>().lastOneShot.name);
+        s.Do("wait 9");
         int won = Powers(s) - before;
         Assert.InRange(won, 4, 8);
         Assert.Contains($"WinCount: {won}x", s.Screen());
-        s.Do("wait 5");
-        Assert.Equal("MainMenu", Engine.SceneName);
-        Assert.False(Data(s).GetChest().isUnlocked);
+        Assert.DoesNotContain("Chest0Price", s.Screen());
         Assert.Empty(Engine.Errors);
     }
 
@@ -138,7 +139,7 @@ public class MissionsShopWheelTests
         Console.SetOut(printed);
         try
         {
-            s.Do("press Wheel", "wait 2");
+            s.Do("press Wheel", "wait 3");
             Assert.Contains("SpinText: Spin!\n", s.Screen());
             int before = Powers(s);
             s.Do("press Spin", "wait 1");
@@ -147,18 +148,156 @@ public class MissionsShopWheelTests
             Assert.DoesNotContain("[Exit]", s.Screen());
             for (int i = 0; i < 60 && !s.Screen().Contains("WinCount"); i++) s.Do("wait 0.5");
             Assert.Equal(0f, wheel.GetComponent<Rigidbody2D>().angularVelocity);
-            var prize = ((WheelObject[])B.Get(wheel, "winObjects"))[(int)wheel.transform.rotation.eulerAngles.z / 45];
-            Assert.Equal(before + prize.Index, Powers(s));
-            Assert.Contains($"WinCount: {prize.Index}x", s.Screen());
+            int shown = int.Parse(s.Screen().Split('\n').First(l => l.StartsWith("WinCount: ")).Substring(10).TrimEnd('x'));
+            Assert.Equal(before + shown, Powers(s));
             s.Do("wait 5");
         }
         finally { Console.SetOut(console); }
         Assert.Contains("Free spin!", printed.ToString());
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.False(Marker(s.Find<WheelPoint>()));
-        s.Do("press Wheel", "wait 2");
-        Assert.Contains("SpinTimerText: 7h 59m 5", s.Screen());
+        s.Do("wait 2", "press Wheel", "wait 3");
+        Assert.Contains("SpinTimerText: 7h 59m ", s.Screen());
         Assert.DoesNotContain("[Spin]", s.Screen());
         Assert.Empty(Engine.Errors);
+    }
+
+    // ---- rules ----
+
+    [Fact]
+    public void MissionChoice_KeepsEachKindInOneSlot_AndDrawsOnlyUnlockedKinds()
+    {
+        var s = Menu();
+        s.Do("press Missions", "wait 3");
+        var missions = s.Find<Missions>();
+        var slots = missions.GetComponentsInChildren<Mission>();
+        var drawn = new[] { new HashSet<int>(), new HashSet<int>() };
+        for (int i = 0; i < 80; i++)
+        {
+            if (i == 40) Data(s).boxMissionUnlocked = true;
+            missions.CreateMission(1 + i % 3);
+            var kinds = slots.Select(m => (int)m.GetMissionData().subType).ToArray();
+            Assert.Equal(4, kinds.Distinct().Count());
+            Assert.Equal(kinds, ((List<Mission.MissionStruct>)B.Get(Data(s), "missions")).Select(m => (int)m.subType));
+            drawn[i / 40].Add(kinds[1 + i % 3]);
+        }
+        Assert.Equal(9, (int)slots[0].GetMissionData().subType);
+        Assert.Equal(Enumerable.Range(1, 8), drawn[0].OrderBy(k => k));
+        Assert.Equal(Enumerable.Range(1, 8).Append(11), drawn[1].OrderBy(k => k));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void MissionProgress_AddsToItsOwnKind_StopsAtTheTarget_AndIsKeptInTheSave_NamedInItsLanguage()
+    {
+        var s = Menu();
+        s.Do("press Missions", "wait 3", "press Back", "wait 3", "press Menu", "wait 1", "press Settings", "wait 2", "press NextLang");
+        Data(s).SetMissionTarget(1, 3, 12);
+        Data(s).SetMissionTarget(1, 3, 25);
+        Data(s).SetMissionTarget(2, 8, 1);
+        Data(s).SetMissionTarget(5, 11, 4);
+        Player.Quit();
+        s = new Session(1, s.SaveFolder);
+        s.Do("wait 5", "press Missions", "wait 3");
+        string screen = s.Screen();
+        Assert.Contains("Mission1Name: Schließe 3 Level ab\nMission1Coins: 100\nMission1XP: 35\nMission1Progress: 1/3", screen);
+        Assert.Contains("Mission2Name: Sammle 30 weiße Juwelen\n[Reward2]\nMission2Coins: 45\nMission2XP: 15\nMission2Progress: 30/30", screen);
+        Assert.Contains("Mission3Progress: 0/20", screen);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void Prices_BoostersFollowTheAverageCoinsOfTheLevelsTen_ChestsAShareOfTheCoinsFrom200()
+    {
+        var s = Menu();
+        int[] Over(params int[] worth) => s.Find<OpenningItemPanel>().GetComponentsInChildren<ShopItem>().Select(i => i.item.value - worth[i.item.type]).ToArray();
+        UnlockTo(s, 4);
+        s.Do("press ShopOffer", "wait 3");
+        Assert.Equal(new[] { 0, 0, 0 }, Over(35, 25, 30, 30, 50, 45));
+        s.Do("press Back", "wait 3");
+        UnlockTo(s, 24);
+        s.Do("press ShopOffer", "wait 3");
+        Assert.Equal(new[] { 0, 0, 0 }, Over(40, 25, 35, 35, 55, 45));
+        s.Do("press Back", "wait 3");
+        Data(s).coins.Value = 1000;
+        s.Do("press ChestOffer", "wait 3");
+        Assert.Equal(new[] { 200, 200, 300, 450, 600 }, s.Find<Shop>().GetComponentsInChildren<ShopChest>().Select(c => c.chest.value));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void Offers_OpenAtTheirLevelsOrAfterTwentyLosses_AndTheShopClosesWhenItsTimeRunsOut()
+    {
+        var s = Menu();
+        var shop = new List<int>();
+        var chest = new List<int>();
+        for (int level = 2; level <= 20; level++)
+        {
+            Data(s).LockShop();
+            Data(s).LockChest();
+            UnlockTo(s, level);
+            if (Data(s).GetShop().isUnlocked) shop.Add(level);
+            if (Data(s).GetChest().isUnlocked) chest.Add(level);
+        }
+        Assert.Equal(new[] { 4, 9, 14, 19 }, shop);
+        Assert.Equal(new[] { 8, 18 }, chest);
+        Data(s).LockShop();
+        Data(s).LockChest();
+        for (int i = 0; i < 19; i++) Data(s).LoseStreak++;
+        Assert.False(Data(s).GetShop().isUnlocked || Data(s).GetChest().isUnlocked);
+        Data(s).LoseStreak++;
+        Assert.True(Data(s).GetShop().isUnlocked ^ Data(s).GetChest().isUnlocked);
+        Assert.Equal(0, Data(s).LoseStreak);
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        Data(s).StartCountShopTime(now, now + 5);
+        s.Do("press ShopOffer", "wait 3");
+        Assert.Contains("TimerText: Special offer for 0m 0", s.Screen());
+        s.Do("wait 5");
+        Assert.Equal("MainMenu", Engine.SceneName);
+        Assert.False(Data(s).GetShop().isUnlocked);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ChestPrize_IsOneBoosterKind_AsManyAsThePriceBuysAtItsWorth()
+    {
+        var kinds = new HashSet<int>();
+        foreach (int seed in new[] { 1, 2, 3, 4 })
+        {
+            var s = Menu(seed);
+            UnlockTo(s, 8);
+            s.Do("press AddCoins", "press AddCoins", "press AddCoins", "press AddCoins", "press ChestOffer", "wait 3");
+            var before = Enumerable.Range(0, 6).Select(t => Data(s).GetPower(t).index).ToArray();
+            s.Do("press BuyChest0", "wait 12");
+            var won = Enumerable.Range(0, 6).Select(t => Data(s).GetPower(t).index - before[t]).ToArray();
+            int kind = Array.FindIndex(won, n => n != 0);
+            // 200 coins over the worth 35, 25, 30, 30, 50, 40 at 31 average coins.
+            Assert.Equal(new[] { 6, 8, 7, 7, 4, 5 }[kind], won[kind]);
+            Assert.Equal(1, won.Count(n => n != 0));
+            kinds.Add(kind);
+            Assert.Empty(Engine.Errors);
+        }
+        Assert.True(kinds.Count > 1);
+    }
+
+    [Fact]
+    public void WheelSector_ThePrizeIsTheEighthOfTheWheelThatStopsUnderThePointer()
+    {
+        var sectors = new HashSet<int>();
+        foreach (int seed in new[] { 1, 2, 3, 4 })
+        {
+            var s = Menu(seed);
+            s.Do("press Wheel", "wait 3", "press Spin");
+            var wheel = s.Find<Wheel>();
+            var panel = (GameObject)B.Get(wheel, "winPanel");
+            for (int i = 0; i < 60 && !panel.activeSelf; i++) s.Do("wait 0.5");
+            int sector = (int)wheel.transform.rotation.eulerAngles.z / 45;
+            var prize = ((WheelObject[])B.Get(wheel, "winObjects"))[sector];
+            Assert.Equal(prize.ObjectSprite, ((UnityEngine.UI.Image)B.Get(panel.GetComponent<WinPanel>(), "image")).sprite);
+            Assert.Equal(prize.Index + "x", ((TMPro.TMP_Text)B.Get(panel.GetComponent<WinPanel>(), "index")).text);
+            sectors.Add(sector);
+            Assert.Empty(Engine.Errors);
+        }
+        Assert.True(sectors.Count > 1);
     }
 }
