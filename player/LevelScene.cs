@@ -22,7 +22,7 @@ public static class LevelScene
     static readonly string[] ForeSpecials = { "Cage" };
     // Goal icons: obstacle goals are indexed by the level data's background code, others by kind.
     static readonly string[] Obstacles = { "plain", "hole", "slime", "cage", "box", "cake", "stone", "pot", "carpet", "spreader" };
-    static readonly string[] Kinds = { "colour", "obstacle", "dropper", "moves", "score" };
+    static readonly string[] Kinds = { "colour", "obstacle", "dropper", "moves", "kind4" };
     static readonly string[] Boosters = { "bomb", "hammer", "saw", "slingshot", "spectrum", "wand" };
 
     public static void Build()
@@ -113,7 +113,7 @@ public static class LevelScene
         {
             var go = Panel(name, ui);
             var fp = go.AddComponent<FinalPanel>().Set("levelText", Located(B.Text(name + "Level", go.transform)))
-                .Set("coinsText", B.Text(name + "Coins", go.transform)).Set("coinsToptext", coins).Set("coinPrefab", coinPrefab).Set("coinValue", 10)
+                .Set("coinsText", B.Text(name + "Coins", go.transform)).Set("coinsToptext", coins).Set("coinPrefab", coinPrefab).Set("coinValue", 5)
                 .Set("goals", new FinalPanel.Goals { goalPrefab = panelGoal, goalsParent = B.Obj(name + "Goals", go.transform).transform });
             B.Button(name + "ToMainMenu", go.transform).OnClick(fp, "ToMainMenu");
             return fp;
@@ -219,61 +219,45 @@ public static class LevelScene
 
     // ---- the player's board commands ----
 
-    static GridControllerV2 Grid(TextWriter o)
+    static readonly Dictionary<string, Vector3> Directions = new Dictionary<string, Vector3>
+        { ["up"] = new Vector3(0f, 150f, 0f), ["down"] = new Vector3(0f, -150f, 0f), ["left"] = new Vector3(-150f, 0f, 0f), ["right"] = new Vector3(150f, 0f, 0f) };
+
+    /// <summary>The Level's grid when (r, c) is a cell of it, else an error line and null.</summary>
+    static GridControllerV2 Grid(int r, int c, TextWriter o)
     {
         var gc = Engine.SceneName == "Level" ? All<GridControllerV2>().FirstOrDefault() : null;
         if (gc == null || gc.piecesGrid == null) o.WriteLine("error: no board");
-        return gc == null || gc.piecesGrid == null ? null : gc;
+        else if (r < 0 || c < 0 || r >= gc.piecesGrid.GetLength(0) || c >= gc.piecesGrid.GetLength(1)) o.WriteLine("error: no cell " + r + " " + c);
+        else return gc;
+        return null;
     }
 
-    static bool InBoard(GridControllerV2 gc, int r, int c, TextWriter o)
-    {
-        bool inside = r >= 0 && c >= 0 && r < gc.piecesGrid.GetLength(0) && c < gc.piecesGrid.GetLength(1);
-        if (!inside) o.WriteLine("error: no cell " + r + " " + c);
-        return inside;
-    }
-
-    // The stand-in screen is 1080x1920 pixels with the world origin at its centre, one unit a pixel.
-    static Vector3 ScreenPos(Component c) => new Vector3(Screen.width / 2f + c.transform.position.x, Screen.height / 2f + c.transform.position.y, 0f);
-
-    /// <summary>Mouse down on the piece (its OnMouseDown, then the press DragControllerV2 reads), then
-    /// mouse up 150 px away in the direction.</summary>
+    /// <summary>Mouse down on the piece at (r, c), then mouse up 150 px away in the direction.</summary>
     public static void Swipe(int r, int c, string dir, TextWriter o)
     {
-        var gc = Grid(o);
-        if (gc == null || !InBoard(gc, r, c, o)) return;
-        var piece = gc.piecesGrid[r, c];
-        if (piece == null) { o.WriteLine("error: no piece at " + r + " " + c); return; }
-        Vector3 offset;
-        switch (dir)
-        {
-            case "up": offset = new Vector3(0f, 150f, 0f); break;
-            case "down": offset = new Vector3(0f, -150f, 0f); break;
-            case "left": offset = new Vector3(-150f, 0f, 0f); break;
-            case "right": offset = new Vector3(150f, 0f, 0f); break;
-            default: o.WriteLine("error: no direction " + dir); return;
-        }
-        Vector3 at = ScreenPos(piece);
-        piece.SendMessage("OnMouseDown");
-        Input.SetMouse(true, at);
-        Engine.Frame();
-        Input.SetMouse(false, at + offset);
-        Engine.Frame();
+        var gc = Grid(r, c, o);
+        if (gc == null) return;
+        if (Directions.TryGetValue(dir, out var move)) Press(gc.piecesGrid[r, c], move, o);
+        else o.WriteLine("error: no direction " + dir);
     }
 
     /// <summary>Taps the tile when its collider is on (it holds an obstacle), else the piece.</summary>
     public static void Tap(int r, int c, TextWriter o)
     {
-        var gc = Grid(o);
-        if (gc == null || !InBoard(gc, r, c, o)) return;
-        var tile = gc.levelGrid[r, c];
-        Component target = tile.GetComponent<BoxCollider2D>().enabled ? tile : gc.piecesGrid[r, c];
-        if (target == null) { o.WriteLine("error: nothing to tap at " + r + " " + c); return; }
-        Vector3 at = ScreenPos(target);
+        var gc = Grid(r, c, o);
+        if (gc != null) Press(gc.levelGrid[r, c].GetComponent<BoxCollider2D>().enabled ? gc.levelGrid[r, c] : (Component)gc.piecesGrid[r, c], Vector3.zero, o);
+    }
+
+    // The target's OnMouseDown, then the press and the release DragControllerV2 reads in pixels: the
+    // stand-in screen is 1080x1920 with the world origin at its centre, a unit a pixel.
+    static void Press(Component target, Vector3 move, TextWriter o)
+    {
+        if (target == null) { o.WriteLine("error: nothing there"); return; }
+        var at = new Vector3(Screen.width / 2f + target.transform.position.x, Screen.height / 2f + target.transform.position.y, 0f);
         target.SendMessage("OnMouseDown");
         Input.SetMouse(true, at);
         Engine.Frame();
-        Input.SetMouse(false, at);
+        Input.SetMouse(false, at + move);
         Engine.Frame();
     }
 
@@ -318,7 +302,7 @@ public static class LevelScene
         string s = p == null ? (gc.levelData.playableTiles[r, c] == 0 ? "#" : ".")
             : p.type == PieceControllerV2.Type.ColorBomb ? "CB"
             : p.type == PieceControllerV2.Type.Dropper ? "D"
-            : (int)p.color + (p.type == PieceControllerV2.Type.Bomb_A ? "A" : p.type == PieceControllerV2.Type.Bomb_H ? "H" : p.type == PieceControllerV2.Type.Bomb_V ? "V" : "");
+            : (int)p.color + (p.IsJewelABomb() ? "AHV".Substring((int)p.type - 1, 1) : "");
         if (p != null && ((Animator)B.Get(p, "animator")).GetCurrentAnimatorStateInfo(0).IsName("ShowJewel")) s += "*";
         var tile = gc.levelGrid[r, c];
         foreach (var layer in new[] { "tileSpecialObjects", "backgroundSpecialObjects", "foregroundSpecialObjects" })

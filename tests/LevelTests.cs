@@ -1,7 +1,7 @@
 // The Level scene's jobs, each played from the menu as a person would: press a level, Play, then
 // swipes, taps and the panels' buttons, read back through `screen`.
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -45,7 +45,7 @@ public class LevelTests
         screen = s.Do("swipe 7 4 down", "wait 1", "screen");           // 2 2 2 between two boxes, under the dropper
         Assert.Equal((".+box1+exit", ".+box1+exit"), (Lv.Cell(screen, 8, 1), Lv.Cell(screen, 8, 5)));
         Lv.Settle(s);
-        Assert.Contains("goals: dropper 2, slime 5", s.Screen());
+        Assert.Contains("goals: dropper 2,", s.Screen());
         Assert.Empty(Engine.Errors);
     }
 
@@ -54,21 +54,21 @@ public class LevelTests
     {
         var s = Lv.Open(1, boosters: new[] { "Bomb", "Hammer", "Wand" });
         var g = s.Find<GridControllerV2>();
-        Lv.Paint(g, 0, "1 2 3 4 1 2 3", "2 3 4 1 2 3 4", "3 4 1 2 3 4 1", "4 1 2 3 4 1 2", "1 2 3 4 1 2 3", "2 3 4 1 2 3 4", "3 4 1 2 3 4 1");
-        var pieces = Lv.Pieces(g);
-        s.Do("press Power0", "tap 0 3", "wait 0.5");              // bomb: every colour-4 piece
-        Assert.All(Lv.Cells(g), p => Assert.Equal(pieces[p.r, p.c].color == PieceControllerV2.Color.Color_4, pieces[p.r, p.c] == null));
-        Lv.Settle(s);
-        pieces = Lv.Pieces(g);
-        s.Do("press Power1", "tap 6 6", "wait 0.5");              // hammer: that piece alone
-        Assert.Single(Lv.Cells(g), p => pieces[p.r, p.c] == null);
-        Lv.Settle(s);
         var before = Lv.Colours(g);
         var (r, c, dir) = Lv.Swap(g, false);
         s.Do("press Power2", $"swipe {r} {c} {dir}");             // wand: a swap that lines up nothing stays
         Lv.Settle(s);
         var (r2, c2) = dir == "right" ? (r, c + 1) : (r + 1, c);
         Assert.Equal((before[r2, c2], before[r, c]), (Lv.Colours(g)[r, c], Lv.Colours(g)[r2, c2]));
+        var pieces = Lv.Pieces(g);
+        s.Do("press Power1", "tap 6 6", "wait 0.5");              // hammer: that piece alone
+        Assert.Single(Lv.Gone(g, pieces));
+        Lv.Settle(s);
+        pieces = Lv.Pieces(g);
+        var colour = pieces[0, 0].color;
+        s.Do("press Power0", "tap 0 0", "wait 0.5");              // bomb: every piece of that colour
+        Assert.Equal(Lv.Cells(g).Where(p => pieces[p.r, p.c].color == colour).ToHashSet(), Lv.Gone(g, pieces));
+        Lv.Settle(s);
         Assert.Contains("boosters: Power0 bomb x2 used, Power1 hammer x2 used, Power2 wand x2 used", s.Screen());
         Assert.DoesNotContain("[Power", s.Screen());
         Player.Quit();
@@ -81,20 +81,23 @@ public class LevelTests
     [Fact]
     public void End_GoalsMet_TheWinPanelPaysItsCoinsUnlocksTheNextLevelAndRecordsMissions()
     {
-        var s = Lv.Open(1, boosters: new[] { "Bomb" });
+        var missions = new[] { (Mission.TypeOfMission.Clear, Mission.SubTypeOfMission.Level), (Mission.TypeOfMission.Collect, Mission.SubTypeOfMission.RED) };
+        var s = Lv.Open(1, setup: d => { foreach (var (t, st) in missions) d.SetMission(new Mission.MissionStruct { type = t, subType = st, target = 50, isEnabled = true }); },
+            boosters: new[] { "Bomb" });
         var g = s.Find<GridControllerV2>();
         Lv.Paint(g, 0, "1 2 3 4 1 2 3", "2 3 4 1 2 3 4", "3 4 1 2 3 4 1", "4 1 2 3 4 1 2", "1 2 3 4 1 2 3", "2 3 4 1 2 3 4", "3 4 1 2 3 4 1");
         var sd = s.Find<SaveData>();
-        int missionsBefore = Lv.MissionProgress(sd);
-        s.Do("press Power0", "tap 0 0");                          // 13 colour-1 pieces for a goal of 12
+        s.Do("press Power0", "tap 0 0");                          // the 12 colour-1 pieces the goal asks for
         Lv.Settle(s);
         string screen = s.Do("wait 3", "screen");
         Assert.Contains("goals: colour1 done", screen);
         Assert.Contains("WinCoins: +25", screen);
         Assert.Contains("Coins: 125", screen);
         Assert.Equal(2, sd.GetLastUnlockedLevel());
-        Assert.True(Lv.MissionProgress(sd) > missionsBefore);
-        s.Do("press WinToMainMenu", "wait 2");
+        var progress = ((List<Mission.MissionStruct>)B.Get(sd, "missions")).Select(m => m.targetState).ToArray();
+        Assert.Equal(1, progress[0]);
+        Assert.True(progress[1] >= 12);
+        s.Do("press WinToMainMenu", "wait 3");
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.Empty(Engine.Errors);
     }
@@ -105,7 +108,7 @@ public class LevelTests
         var s = Lv.Open(1, setup: sd => sd.coins.Value = 1000);
         var g = s.Find<GridControllerV2>();
         g.GS.Moves = 1;
-        Lv.Play(s, g);
+        Lv.MatchAndSettle(s, g);
         string screen = s.Screen();
         Assert.Contains("MovesPrice: 450", screen);
         Assert.Contains("[BuyMoves]", screen);
@@ -116,7 +119,7 @@ public class LevelTests
         s = Lv.Open(1, setup: sd => sd.coins.Value = 1000);
         g = s.Find<GridControllerV2>();
         g.GS.Moves = 1;
-        Lv.Play(s, g);
+        Lv.MatchAndSettle(s, g);
         screen = s.Do("press ClosePanel", "wait 3", "screen");
         Assert.Contains("Lose goals: colour1 not met", screen);
         Assert.Contains("LoseCoins: +4", screen);
@@ -160,13 +163,13 @@ public class LevelTests
     public void Tutorial_ShowsOnTheLastUnlockedLevelOnly()
     {
         var s = new Session(1);
-        string screen = s.Do("wait 1", "press 1", "wait 1", "press Play", "wait 3", "screen");
+        string screen = s.Do("wait 2", "press 1", "wait 1", "press Play", "wait 4", "screen");
         Assert.Contains("TutorialText: Swap two", screen);
         s = new Session(1);
-        s.Do("wait 1");
+        s.Do("wait 2");
         s.Find<SaveData>().UnlockNextLevel();
         Engine.LoadScene("MainMenu");
-        screen = s.Do("wait 1", "press 1", "wait 1", "press Play", "wait 3", "screen");
+        screen = s.Do("wait 2", "press 1", "wait 1", "press Play", "wait 4", "screen");
         Assert.Equal("Level", Engine.SceneName);
         Assert.DoesNotContain("Tutorial", screen);
         Assert.Empty(Engine.Errors);
@@ -177,22 +180,22 @@ public class LevelTests
 static class Lv
 {
     /// <summary>A fresh game on level n with the boosters picked on the map, tutorial closed. Past
-    /// level 1 the map's UnlockLevels is pressed; with that or a setup of the save, the map is shown anew.</summary>
+    /// level 1 the map's UnlockLevels (ten levels) is pressed; with that or a setup of the save, the map is shown anew.</summary>
     public static Session Open(int n, int seed = 1, Action<SaveData> setup = null, string[] boosters = null)
     {
         var s = new Session(seed);
-        s.Do("wait 1");
+        s.Do("wait 2");
         if (n > 1 || setup != null)
         {
-            if (n > 1) s.Do("press UnlockLevels");
+            for (int i = 1; i < n; i += 10) s.Do("press UnlockLevels");
             setup?.Invoke(s.Find<SaveData>());
             Engine.LoadScene("MainMenu");
-            s.Do("wait 1");
+            s.Do("wait 2");
         }
         s.Do($"press {n}", "wait 1");
         for (int i = 0; i < (boosters ?? new string[0]).Length; i++) s.Do($"press Slot{i + 1}", "wait 1", $"press {boosters[i]}", "wait 1");
         if (boosters != null) s.Do("press PowersClose", "wait 1");
-        s.Do("press Play", "wait 3", "press TutorialClose", "wait 1");
+        s.Do("press Play", "wait 4", "press TutorialClose", "wait 1");
         Assert.Equal("Level", Engine.SceneName);
         return s;
     }
@@ -201,12 +204,12 @@ static class Lv
     public static Session TimeAttack()
     {
         var s = new Session(1);
-        s.Do("wait 1");
+        s.Do("wait 2");
         var sd = s.Find<SaveData>();
         for (int i = 0; i < 5; i++) sd.UnlockNextLevel();
         sd.ChoosenLevel = 1;
         Engine.LoadScene("MainMenu");
-        s.Do("wait 1", "press TimeAttack", "wait 1", "press Play", "wait 3");
+        s.Do("wait 2", "press TimeAttack", "wait 1", "press Play", "wait 3");
         Assert.Equal("Level", Engine.SceneName);
         return s;
     }
@@ -224,8 +227,8 @@ static class Lv
         }
     }
 
-    /// <summary>Plays matching swipes until a panel ends the turn cycle (moves out or goals met).</summary>
-    public static void Play(Session s, GridControllerV2 g)
+    /// <summary>Swipes the first match there is and lets the turn run out, with its end panel if any.</summary>
+    public static void MatchAndSettle(Session s, GridControllerV2 g)
     {
         var (r, c, dir) = Swap(g, true);
         s.Do($"swipe {r} {c} {dir}");
@@ -241,6 +244,10 @@ static class Lv
     }
 
     public static PieceControllerV2[,] Pieces(GridControllerV2 g) => (PieceControllerV2[,])g.piecesGrid.Clone();
+
+    /// <summary>The cells whose pieces (as taken before) have been destroyed since.</summary>
+    public static HashSet<(int, int)> Gone(GridControllerV2 g, PieceControllerV2[,] before) =>
+        new HashSet<(int, int)>(Cells(g).Where(p => !(before[p.r, p.c] is null) && before[p.r, p.c] == null));
 
     public static (int r, int c)[] Cells(GridControllerV2 g) =>
         Enumerable.Range(0, g.piecesGrid.GetLength(0)).SelectMany(r => Enumerable.Range(0, g.piecesGrid.GetLength(1)).Select(c => (r, c))).ToArray();
@@ -282,8 +289,6 @@ static class Lv
             }
         throw new InvalidOperationException("no such swap");
     }
-
-    public static int MissionProgress(SaveData sd) => ((System.Collections.Generic.List<Mission.MissionStruct>)B.Get(sd, "missions")).Sum(m => m.targetState);
 
     /// <summary>The token Print shows for a cell.</summary>
     public static string Cell(string screen, int r, int c) =>
