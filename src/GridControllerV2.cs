@@ -848,6 +848,7 @@ public class GridControllerV2 : MonoBehaviour
                     {
                         board[row, col] = 21;//Dropper
                         dropperLimitOnMap++;
+                        GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dropperMissionUnlocked = true;
                     }
                     else
                     {

@@ -46,6 +46,7 @@ public class LevelTests
         Assert.Equal((".+box1+exit", ".+box1+exit"), (Lv.Cell(screen, 8, 1), Lv.Cell(screen, 8, 5)));
         Lv.Settle(s);
         Assert.Contains("goals: dropper 2,", s.Screen());
+        Assert.True(s.Find<SaveData>().dropperMissionUnlocked);      // droppers on the board open the catch missions
         Assert.Empty(Engine.Errors);
     }
 
