@@ -270,10 +270,10 @@ public static class MainMenuScene
         attack.OnClick(timer, "OpenTimeAttack");
         var missions = B.SceneButton("Missions", offers, "Missions");
         Loc("MissionsText", missions.transform, "MissionsKey");
-        missions.gameObject.AddComponent<MissionPoint>().Set("point", B.Obj("MissionDot", missions.transform, typeof(Animator)).GetComponent<Animator>());
+        missions.gameObject.AddComponent<MissionPoint>().Set("point", B.Text("MissionDot", missions.transform, "!").gameObject.AddComponent<Animator>());
         var wheel = B.SceneButton("Wheel", offers, "Wheel");
         Loc("WheelText", wheel.transform, "WheelKey");
-        wheel.gameObject.AddComponent<WheelPoint>().Set("point", B.Obj("WheelDot", wheel.transform, typeof(Animator)).GetComponent<Animator>());
+        wheel.gameObject.AddComponent<WheelPoint>().Set("point", B.Text("WheelDot", wheel.transform, "!").gameObject.AddComponent<Animator>());
     }
 
     static void Offer<T>(string name, Transform parent, string label, int shopType) where T : Timer
