@@ -206,7 +206,7 @@ public static class MainMenuScene
         check.SetActive(false);
         goal.AddComponent<GoalData>()
             .Set("image", Img("GoalIcon", goal.transform)).Set("indexText", B.Text("GoalCount", goal.transform))
-            .Set("spritesJewels", B.Sprites("jewel", 7)).Set("spritesType", B.Sprites("goalType", 5)).Set("spritesTypeOthers", B.Sprites("obstacle", 10))
+            .Set("spritesJewels", B.Sprites("jewel", 8)).Set("spritesType", B.Sprites("goalType", 5)).Set("spritesTypeOthers", B.Sprites("obstacle", 10))
             .Set("checkObject", check).Set("bgImage", goal.AddComponent<Image>()).Set("bgSprites", B.Sprites("goalBg", 2));
 
         var panel = go.AddComponent<LevelPanel>()
