@@ -65,7 +65,6 @@ namespace UnityEngine
             => new AnimatorStateInfo { state = state, normalizedTime = time };
 
         public void SetInteger(string name, int value) => ints[name] = value;
-        public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
 
         internal override void EngineAnimationStep(float dt) => time += dt * speed;
     }

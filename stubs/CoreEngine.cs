@@ -561,12 +561,10 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public struct Scene { public string name; }
 
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.LoadScene(sceneName);
-        public static Scene GetActiveScene() => new Scene { name = Engine.SceneName };
     }
 }

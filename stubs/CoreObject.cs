@@ -23,8 +23,6 @@ namespace UnityEngine
             set { if (this is Component c && c.m_go != null) c.m_go.m_name = value; else m_name = value; }
         }
 
-        public int GetInstanceID() => id;
-
         static bool IsNull(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b)
         {
@@ -170,7 +168,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindGameObjectWithTag(string tag) => Engine.WithTag(tag).FirstOrDefault();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.WithTag(tag).ToArray();
         public static GameObject Find(string name) => Engine.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
@@ -181,7 +178,6 @@ namespace UnityEngine
         public GameObject gameObject => m_go;
         public Transform transform => m_go?.m_transform;
         public string tag { get => m_go.tag; set => m_go.tag = value; }
-        public bool CompareTag(string t) => m_go.CompareTag(t);
         public T GetComponent<T>() => m_go.GetComponent<T>();
         public Component GetComponent(Type type) => m_go.GetComponent(type);
         public T[] GetComponents<T>() => m_go.GetComponents<T>();
@@ -227,8 +223,5 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(c => c.owner == this && c.root == routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(c => c == routine);
         public void StopCoroutine(string methodName) => Engine.StopCoroutines(c => c.owner == this && c.methodName == methodName);
-        public void StopAllCoroutines() => Engine.StopCoroutines(c => c.owner == this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -37,8 +37,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public Transform Find(string n)
         {
             foreach (var c in children) if (c.name == n) return c;
@@ -105,7 +103,6 @@ namespace UnityEngine
         public Quaternion rotation { get => Quaternion.Euler(0f, 0f, WorldAngle); set => WorldAngle = value.eulerAngles.z; }
         public Quaternion localRotation { get => Quaternion.Euler(0f, 0f, m_localAngle); set => m_localAngle = value.eulerAngles.z; }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => WorldAngle = value.z; }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => m_localAngle = value.z; }
         public void Rotate(float x, float y, float z) => m_localAngle += z;
         public void Rotate(Vector3 euler) => m_localAngle += euler.z;
     }

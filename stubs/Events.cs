@@ -1,4 +1,4 @@
-// Stand-in for Unity's events (UnityEngine.Events): runtime listeners, plus persistent calls -
+// Stand-in for Unity's events (UnityEngine.Events): persistent calls -
 // the inspector's wiring, which the player adds with AddPersistentListener and Instantiate copies
 // and re-points as it does other serialized references. Not Unity's code; written from the
 // game's calls.
@@ -120,34 +120,12 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        [NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
-        List<UnityAction> Listeners => listeners ??= new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
-        public void RemoveAllListeners() => Listeners.Clear();
-
-        public void Invoke()
-        {
-            InvokePersistent(Array.Empty<object>(), Type.EmptyTypes);
-            foreach (var l in Listeners.ToArray()) l();
-        }
+        public void Invoke() => InvokePersistent(Array.Empty<object>(), Type.EmptyTypes);
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        [NonSerialized] List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-        List<UnityAction<T0>> Listeners => listeners ??= new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Listeners.Remove(call);
-        public void RemoveAllListeners() => Listeners.Clear();
-
-        public void Invoke(T0 arg0)
-        {
-            InvokePersistent(new object[] { arg0 }, new[] { typeof(T0) });
-            foreach (var l in Listeners.ToArray()) l(arg0);
-        }
+        public void Invoke(T0 arg0) => InvokePersistent(new object[] { arg0 }, new[] { typeof(T0) });
     }
 }

@@ -70,16 +70,14 @@ namespace UnityEngine
     public static class Input
     {
         static bool mouseHeld, mouseDown, mouseUp;
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount { get; private set; }
+        public static int touchCount => 0;
 
-        public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
         public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
         public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
         // The stand-in's own setters, for the player.
         public static void SetMouse(bool pressed, Vector3 position)
@@ -92,23 +90,19 @@ namespace UnityEngine
 
         public static void SetKey(KeyCode key, bool isHeld)
         {
-            if (isHeld && held.Add(key)) down.Add(key);
-            if (!isHeld) held.Remove(key);
+            if (isHeld) held.Add(key);
+            else held.Remove(key);
         }
-
-        public static void SetTouchCount(int n) => touchCount = Math.Max(0, n);
 
         internal static void EndFrame()
         {
             mouseDown = mouseUp = false;
-            down.Clear();
         }
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(Text(message));
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + Text(message));
         public static void LogError(object message) => Console.WriteLine("Error: " + Text(message));
         static string Text(object message) => message == null ? "Null" : message.ToString();
     }

@@ -131,10 +131,7 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-        public float horizontalNormalizedPosition { get => m_normalized.x; set => normalizedPosition = new Vector2(value, m_normalized.y); }
         public float verticalNormalizedPosition { get => m_normalized.y; set => normalizedPosition = new Vector2(m_normalized.x, value); }
-
-        public void StopMovement() => velocity = Vector2.zero;
     }
 
     // Places the active RectTransform children inside this one's rect, aligned by childAlignment,
@@ -156,7 +153,7 @@ namespace UnityEngine.UI
                 if (child.gameObject.activeSelf && child is RectTransform rt)
                 {
                     children.Add(rt);
-                    hash.Add(rt.GetInstanceID());
+                    hash.Add(rt.id);
                     hash.Add(rt.sizeDelta);
                 }
             int h = hash.ToHashCode();
