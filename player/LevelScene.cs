@@ -139,6 +139,7 @@ public static class LevelScene
         var pauseButton = B.Button("Pause", ui);
         pauseButton.gameObject.tag = "PauseButton";
         pauseButton.OnClick(pauseButton.gameObject.AddComponent<OpenPanel>().Set("panel", settings), "Open");
+        pauseButton.onClick.AddPersistentListener(timer, "set_Paused", true); // stops the time as the back key does; Resume sets it back
 
         timer.Set("moveTimeText", B.Text("TimeLabel", timer.transform)).Set("timerText", B.Text("TimeLeft", timer.transform))
             .Set("fill", B.Add<Image>("TimeFill", timer.transform)).Set("gs", gs)
@@ -263,7 +264,8 @@ public static class LevelScene
 
     /// <summary>The board, a line a row (row 0 at the top): each cell the piece (colour 1-7 with H, V or A
     /// for a line or area bomb, CB colour bomb, D dropper, . none, * hinted) and the tile's obstacles
-    /// with their states (+box2); # a hole, +exit a dropper exit. Then goals, moves or time, boosters.</summary>
+    /// with their states (+box2); # a hole, +exit a dropper exit. Then goals, moves or time, the pieces still
+    /// moving, boosters.</summary>
     public static void Print(TextWriter o)
     {
         var gc = All<GridControllerV2>().FirstOrDefault();
@@ -282,6 +284,7 @@ public static class LevelScene
         o.WriteLine("goals: " + string.Join(", ", goals));
         var sd = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>();
         o.WriteLine(sd.playingTimeAttack ? "time left: " + gc.GS.Moves + " s" : "moves left: " + gc.GS.Moves);
+        if (gc.GetNumberOfMovingJewels() > 0) o.WriteLine("moving: " + gc.GetNumberOfMovingJewels() + " pieces"); // still on their way to the cells shown
         var boosters = ((Transform)B.Get(gc, "powers")).Cast<Transform>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.GetComponent<PowerInGameV2>())
             .Select(p => p.name + " " + Boosters[p.type] + " x" + p.index + (gc.selectedPower == p ? " selected" : "") + ((bool)B.Get(p, "used") ? " used" : ""));
         if (boosters.Any()) o.WriteLine("boosters: " + string.Join(", ", boosters));
