@@ -79,8 +79,7 @@ public static class LevelScene
         titleCg.alpha = 0f;
         title.transform.localScale = Vector3.zero;
         title.gameObject.AddComponent<TitleText>().Set("cg", titleCg);
-        var icons = new WheelObject.ObjSprts { bomb = B.Sprite("bomb"), hammer = B.Sprite("hammer"), saw = B.Sprite("saw"),
-            slingshot = B.Sprite("slingshot"), spectrum = B.Sprite("spectrum"), wand = B.Sprite("wand") };
+        var icons = B.BoosterSprites();
         var bgs = new PowerObject.BgSprts { idle = B.Sprite("boosterIdle"), idlePlus = B.Sprite("boosterIdlePlus"),
             choosen = B.Sprite("boosterChosen"), choosenPlus = B.Sprite("boosterChosenPlus") };
         for (int i = 0; i < 3; i++)

@@ -227,7 +227,7 @@ public static class MainMenuScene
         var icon = Img(name + "Icon", b.transform);
         var badge = Img(name + "Badge", b.transform);
         var power = b.gameObject.AddComponent<PowerObject>()
-            .Set("sprites", new WheelObject.ObjSprts { bomb = B.Sprite("bomb"), hammer = B.Sprite("hammer"), saw = B.Sprite("saw"), slingshot = B.Sprite("slingshot"), spectrum = B.Sprite("spectrum"), wand = B.Sprite("wand") })
+            .Set("sprites", B.BoosterSprites())
             .Set("bgSprts", new PowerObject.BgSprts { idle = B.Sprite("powerIdle"), idlePlus = B.Sprite("powerIdlePlus"), choosen = B.Sprite("powerChosen"), choosenPlus = B.Sprite("powerChosenPlus") })
             .Set("selectedPowersParent", slots).Set("canBeChoosenPowersParent", ownedParent)
             .Set("bgImage", b.GetComponent<Image>()).Set("image", icon)

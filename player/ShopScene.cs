@@ -25,7 +25,7 @@ public static class ShopScene
             .Set("skeletonAnimationIdle", Anims("idle", 3))
             .Set("skeletonAnimationWow", Anims("wow", 2));
 
-        var boosters = Boosters();
+        var boosters = B.Boosters();
         var items = B.Obj("Items", root);
         items.tag = "Items";
         var chests = B.Obj("Chests", root);
@@ -117,7 +117,6 @@ public static class ShopScene
     }
 
     /// <summary>The booster pictures, types 0..5; the Wheel scene shows them too.</summary>
-    internal static Sprite[] Boosters() => System.Array.ConvertAll(new[] { "bomb", "hammer", "saw", "slingshot", "spectrum", "wand" }, B.Sprite);
 
     static AnimationReferenceAsset[] Anims(string name, int n)
     {

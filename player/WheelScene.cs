@@ -16,8 +16,8 @@ public static class WheelScene
         B.Coins(canvas);
         var exit = B.SceneButton("Exit", canvas, "MainMenu");
 
-        var boosters = ShopScene.Boosters();
-        var sprites = new WheelObject.ObjSprts { bomb = boosters[0], hammer = boosters[1], saw = boosters[2], slingshot = boosters[3], spectrum = boosters[4], wand = boosters[5] };
+        var boosters = B.Boosters();
+        var sprites = B.BoosterSprites(boosters);
         var wheelGo = B.Obj("Wheel", canvas, typeof(Image), typeof(Rigidbody2D));
         var objects = new WheelObject[8];
         for (int i = 0; i < objects.Length; i++)
