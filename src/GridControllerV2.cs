@@ -3111,6 +3111,8 @@ public class GridControllerV2 : MonoBehaviour
                         while (clickedTile.IsNormalSpecial())
                         {
                             clickedTile.SubstractStateFrom(0, true);
+                            // A pot's state is pinned at 9999, so it takes one hit instead of looping forever.
+                            if (clickedTile.IsSpecialByName(0, "Pot")) break;
                         }
 
                     }

@@ -196,4 +196,18 @@ public class LevelRulesTests
         Assert.DoesNotContain("BuyMoves", screen);
         Assert.Empty(Engine.Errors);
     }
+
+    [Fact(Timeout = 60000)]
+    public async System.Threading.Tasks.Task Boosters_SawOnAPotHitsItOnce_AsThePotNeverClears()
+    {
+        var s = Lv.Open(11, boosters: new[] { "Saw" });
+        var g = s.Find<GridControllerV2>();
+        var pot = Enumerable.Range(0, g.levelGrid.Length).Select(i => (r: i / g.levelGrid.GetLength(1), c: i % g.levelGrid.GetLength(1)))
+            .First(p => g.levelGrid[p.r, p.c].IsSpecialByName(0, "Pot"));
+        int Pots(string screen) => int.Parse(System.Text.RegularExpressions.Regex.Match(screen, @"goals: pot (\d+)").Groups[1].Value);
+        int before = Pots(s.Screen());
+        string after = await System.Threading.Tasks.Task.Run(() => s.Do("press Power0", $"tap {pot.r} {pot.c}", "wait 1", "screen"));
+        Assert.Equal(before - 1, Pots(after));
+        Assert.Empty(Engine.Errors);
+    }
 }
