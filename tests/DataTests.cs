@@ -37,7 +37,7 @@ public class DataTests
         for (int lang = 0; lang < 7; lang++)
         {
             loc.SetLanguage(lang);
-            Assert.Empty(ids.Where(id => loc.GetStringWithID(id).Trim() == ""));
+            Assert.DoesNotContain(ids, id => loc.GetStringWithID(id).Trim() == "");
         }
         Assert.Contains("20", loc.GetStringWithID("MissionCollectKey", "20", "x"));
     }
