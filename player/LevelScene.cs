@@ -94,7 +94,8 @@ public static class LevelScene
         // The character.
         var person = B.Add<SkeletonAnimation>("Character", ui);
 
-        // Panels: tutorial, more moves, win and lose.
+        // Panels over the top bar, boosters and Pause button: tutorial, more moves, win and lose.
+        var pauseButton = B.Button("Pause", ui);
         var tutorial = Panel("Tutorial", ui);
         tutorial.AddComponent<TutorialPanel>().Set("cg", tutorial.GetComponent<CanvasGroup>())
             .Set("descText", Located(B.Text("TutorialText", tutorial.transform))).Set("itemImage", B.Add<Image>("TutorialImage", tutorial.transform));
@@ -127,7 +128,7 @@ public static class LevelScene
         B.Button("ToMainMenu", more.transform).OnClick(mm, "ToMainMenu");
 
         // Pause: the button the back key finds by its tag, and its panel.
-        var pause = Off(B.Obj("PausePanel", ui, typeof(CanvasGroup)));
+        var pause = Off(B.Cover(B.Obj("PausePanel", ui, typeof(CanvasGroup))));
         var window = B.Obj("PauseWindow", pause.transform, typeof(CanvasGroup));
         var settings = pause.AddComponent<SettingsPanel>().Set("background", pause.GetComponent<CanvasGroup>())
             .Set("panel", window.GetComponent<CanvasGroup>()).Set("transitionClips", B.Clips("panel", 3));
@@ -135,7 +136,6 @@ public static class LevelScene
         var resume = B.Button("Resume", window.transform).OnClick(settings, "Close");
         resume.onClick.AddPersistentListener(timer, "set_Paused", false);
         B.SceneButton("Home", window.transform, "MainMenu");
-        var pauseButton = B.Button("Pause", ui);
         pauseButton.gameObject.tag = "PauseButton";
         pauseButton.OnClick(pauseButton.gameObject.AddComponent<OpenPanel>().Set("panel", settings), "Open");
         pauseButton.onClick.AddPersistentListener(timer, "set_Paused", true); // stops the time as the back key does; Resume sets it back
@@ -151,7 +151,10 @@ public static class LevelScene
             .Set("backGroundTilePrefab", tilePrefab).Set("jewelPrefab", jewelPrefab).Set("textOnScreenPrefab", textPrefab).Set("powers", powers)
             .Set("personAnimation", person).Set("animationIdle", Anims("idle", 3)).Set("animationWow", Anims("wow", 2))
             .Set("inGameMusic", B.Clip("inGame")).Set("gameStartSound", B.Clip("gameStart")).Set("comboClips", B.Clips("combo", 4))
-            .Set("swapClips", B.Clips("swap", 2)).Set("shuffleClip", B.Clip("shuffle")).Set("spectrumHitClip", B.Clip("spectrumHit"));
+            .Set("swapClips", B.Clips("swap", 2)).Set("shuffleClip", B.Clip("shuffle")).Set("spectrumHitClip", B.Clip("spectrumHit"))
+            // Move times are per unit (PieceControllerV2.Move): the code's defaults a tile of tileSize 128.
+            .Set("fillTime", 0.05f / 128f).Set("shuffleMoveTime", 0.4f / 128f);
+        gc.mijTime = 0.05f / 128f;
     }
 
     static GameObject TilePrefab()
@@ -197,7 +200,7 @@ public static class LevelScene
     /// <summary>An inactive fading panel: its CanvasGroup starts at alpha 0.</summary>
     static GameObject Panel(string name, Transform parent)
     {
-        var go = Off(B.Obj(name, parent, typeof(CanvasGroup)));
+        var go = Off(B.Cover(B.Obj(name, parent, typeof(CanvasGroup))));
         go.GetComponent<CanvasGroup>().alpha = 0f;
         return go;
     }

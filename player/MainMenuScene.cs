@@ -20,9 +20,9 @@ public static class MainMenuScene
         B.Coins(top);
         RankBar(top);
         var spawner = Map(canvas);
-        spawner.Set("levelPanel", LevelPanel(canvas));
         Offers(canvas);
         Menu(canvas);
+        spawner.Set("levelPanel", LevelPanel(canvas));
         Loading(canvas);
         B.Transition(canvas);
     }
@@ -170,6 +170,7 @@ public static class MainMenuScene
     {
         var go = B.Obj("LevelPanel", canvas);
         var shade = Group("LevelShade", go.transform, 0f);
+        B.Cover(shade.gameObject);
         var window = Group("LevelWindow", go.transform, 1f);
         var content = Group("LevelContent", window.transform, 1f);
         var title = B.Text("LevelTitle", content.transform);
@@ -183,6 +184,7 @@ public static class MainMenuScene
 
         var picker = B.Obj("PowerPicker", window.transform);
         var bg = Group("PowersShade", picker.transform, 0f);
+        B.Cover(bg.gameObject);
         var exit = Group("PowersClose", picker.transform, 0f);
         var info = Group("PowersInfo", picker.transform, 0f);
         var owned = Group("OwnedPowers", picker.transform, 0f);
@@ -243,6 +245,7 @@ public static class MainMenuScene
     {
         var go = B.Obj("BoostersInfo", canvas);
         var shade = Group("BoostersInfoShade", go.transform, 0f);
+        B.Cover(shade.gameObject);
         var window = Group("BoostersInfoWindow", go.transform, 0f);
         foreach (var n in Boosters.Select(n => n == "Slingshot" ? "Sling" : n))
         {
@@ -310,6 +313,7 @@ public static class MainMenuScene
 
         var go = B.Obj("SettingsPanel", canvas);
         var background = Group("SettingsShade", go.transform, 1f);
+        B.Cover(background.gameObject, true); // left active at alpha 0 after its Start, which applies the saved language
         var window = Group("SettingsWindow", go.transform, 1f);
         var title = Loc("SettingsTitle", window.transform, "SettingsKey", false);
         Loc("MusicLabel", window.transform, "MusicKey");
@@ -343,7 +347,7 @@ public static class MainMenuScene
 
     static void Loading(Transform canvas)
     {
-        var go = B.Obj("Loading", canvas, typeof(CanvasGroup));
+        var go = B.Cover(B.Obj("Loading", canvas, typeof(CanvasGroup)));
         Loc("LoadingText", go.transform, "LoadingKey");
         go.AddComponent<Loading>()
             .Set("cg", go.GetComponent<CanvasGroup>()).Set("percentageText", B.Text("Percent", go.transform))

@@ -88,23 +88,39 @@ public static class Player
         return true;
     }
 
-    /// <summary>A button a person can tap: visible, enabled, interactable, under no CanvasGroup that blocks it
-    /// and not behind the scene's fader.</summary>
+    /// <summary>A button a person can tap: visible, enabled, interactable, under no CanvasGroup that blocks it,
+    /// not behind the scene's fader and drawn over every full-screen panel that is up.</summary>
     public static bool Pressable(Button b)
     {
         if (b == null || !b.isActiveAndEnabled || !b.interactable || !Visible(b.gameObject)) return false;
         // The scene's fader covers the screen and takes the taps while it blocks raycasts.
         var fader = GameObject.FindGameObjectWithTag("Transition")?.GetComponent<CanvasGroup>();
         if (fader != null && fader.blocksRaycasts) return false;
-        for (Transform t = b.transform; t != null; t = t.parent)
+        if (!Raycast(b.gameObject, true)) return false;
+        // Drawn in hierarchy order: a panel that comes later covers the button.
+        var drawn = Drawn().ToList();
+        return drawn.FindLastIndex(Covers) < drawn.IndexOf(b.gameObject);
+    }
+
+    static bool Raycast(GameObject g, bool interactable)
+    {
+        for (Transform t = g.transform; t != null; t = t.parent)
         {
             var cg = t.GetComponent<CanvasGroup>();
-            if (cg != null && (!cg.interactable || !cg.blocksRaycasts)) return false;
+            if (cg != null && (interactable && !cg.interactable || !cg.blocksRaycasts)) return false;
         }
         return true;
     }
 
-    static IEnumerable<GameObject> Shown() => Engine.Objects.Where(g => g.transform.parent == null).SelectMany(Tree).Where(Visible);
+    // A full-screen panel takes the taps while it is active, whatever its alpha, as its image does on a device.
+    static bool Covers(GameObject g)
+    {
+        var panel = g.GetComponent<FullScreen>();
+        return panel != null && (panel.whileDrawn ? Visible(g) : g.activeInHierarchy) && Raycast(g, false);
+    }
+
+    static IEnumerable<GameObject> Drawn() => Engine.Objects.Where(g => g.transform.parent == null).SelectMany(Tree);
+    static IEnumerable<GameObject> Shown() => Drawn().Where(Visible);
     static IEnumerable<GameObject> Tree(GameObject g) => new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(t => Tree(t.gameObject)));
 
     static void Press(string name, TextWriter o)
@@ -141,4 +157,11 @@ public static class Player
         if (music != null && music.isPlaying && music.clip != null) o.WriteLine("music: " + music.clip.name);
         if (Engine.SceneName == "Level") LevelScene.Print(o);
     }
+}
+
+/// <summary>Marks a scene's full-screen panel (its image covers the screen): see Player.Pressable.
+/// whileDrawn: one that stays active at alpha 0 when closed covers only while drawn.</summary>
+public class FullScreen : MonoBehaviour
+{
+    public bool whileDrawn;
 }

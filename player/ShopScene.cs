@@ -31,8 +31,8 @@ public static class ShopScene
         var chests = B.Obj("Chests", root);
         chests.tag = "Chests";
 
-        var win = B.Obj("WinPanel", root, typeof(CanvasGroup));
-        var opening = B.Obj("OpenChestPanel", root, typeof(CanvasGroup));
+        var win = B.Cover(B.Obj("WinPanel", root, typeof(CanvasGroup)));
+        var opening = B.Cover(B.Obj("OpenChestPanel", root, typeof(CanvasGroup)));
         win.AddComponent<WinPanelShop>()
             .Set("image", B.Add<Image>("WinImage", win.transform))
             .Set("index", B.Text("WinCount", win.transform))

@@ -6,7 +6,8 @@ using UnityEngine.UI;
 
 public static class WheelScene
 {
-    // Sector i covers 45*i..45*i+45 degrees: booster type and count.
+    // Prize i: booster type and count. The wheel pays prize z/45 for the angle z it turned counter-clockwise,
+    // so prize i is laid clockwise from the pointer at the top, under it while z is 45i..45i+45.
     static readonly int[,] prizes = { { 0, 1 }, { 1, 2 }, { 2, 1 }, { 3, 3 }, { 4, 1 }, { 5, 2 }, { 1, 1 }, { 0, 2 } };
 
     public static void Build()
@@ -23,7 +24,7 @@ public static class WheelScene
         for (int i = 0; i < objects.Length; i++)
         {
             var go = B.Obj("Prize" + i, wheelGo.transform);
-            go.transform.localRotation = Quaternion.Euler(0f, 0f, 45f * i + 22.5f);
+            go.transform.localRotation = Quaternion.Euler(0f, 0f, -(45f * i + 22.5f));
             var image = go.AddComponent<Image>();
             image.sprite = boosters[prizes[i, 0]];
             objects[i] = go.AddComponent<WheelObject>()
@@ -32,7 +33,8 @@ public static class WheelScene
                 .Set("type", prizes[i, 0]).Set("index", prizes[i, 1]);
         }
 
-        var win = B.Obj("WinPanel", canvas, typeof(CanvasGroup));
+        var spinButton = B.Button("Spin", canvas);
+        var win = B.Cover(B.Obj("WinPanel", canvas, typeof(CanvasGroup)));
         win.AddComponent<WinPanel>()
             .Set("image", B.Add<Image>("WinImage", win.transform))
             .Set("index", B.Text("WinCount", win.transform))
@@ -41,11 +43,11 @@ public static class WheelScene
             .Set("clipToPlay", B.Clip("wheelWin"));
         win.SetActive(false);
 
-        var spinButton = B.Button("Spin", canvas);
         var wheel = wheelGo.AddComponent<Wheel>()
             .Set("spinButton", spinButton).Set("winObjects", objects).Set("winPanel", win).Set("exitButton", exit.gameObject);
 
         var pointerGo = B.Obj("Pointer", canvas, typeof(Image));
+        pointerGo.transform.localPosition = new Vector3(0f, 600f, 0f); // over the wheel's top
         var col = pointerGo.AddComponent<BoxCollider2D>();
         col.enabled = false;
         var tick = pointerGo.AddComponent<AudioSource>();

@@ -24,7 +24,7 @@ public class CoinObject : MonoBehaviour
 
         // A quarter of the flight time as smoothing brings the coin within a fraction of a
         // percent of the counter by the end of the flight, easing out as it arrives.
-        for (float t = 0f; counter != null && t < time; t += Time.deltaTime)
+        for (float t = 0f; t < time; t += Time.deltaTime)
         {
             transform.position = Vector3.SmoothDamp(transform.position, counter.transform.position, ref velocity, time / 4f);
             yield return null;

@@ -27,7 +27,7 @@ public class XPObject : MonoBehaviour
         Vector3 velocity = Vector3.zero;
 
         // Same easing as CoinObject: a quarter of the flight time as smoothing.
-        for (float t = 0f; rankBar != null && t < time; t += Time.deltaTime)
+        for (float t = 0f; t < time; t += Time.deltaTime)
         {
             transform.position = Vector3.SmoothDamp(transform.position, rankBar.transform.position, ref velocity, time / 4f);
             yield return null;

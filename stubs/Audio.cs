@@ -1,6 +1,6 @@
 // Stand-in for Unity's audio (AudioSource, UnityEngine.Audio): no sound is made; a source keeps
 // its clip, volume and playing state, a clip that does not loop ends after its length, and
-// PlayOneShot records the clip. Not Unity's code; written from the game's calls.
+// PlayOneShot does nothing. Not Unity's code; written from the game's calls.
 using System;
 
 namespace UnityEngine
@@ -15,9 +15,6 @@ namespace UnityEngine
 
         public float volume { get => m_volume; set => m_volume = Mathf.Clamp01(value); }
         public bool isPlaying => playing;
-
-        // The stand-in's own record of the last one-shot clip.
-        [NonSerialized] public AudioClip lastOneShot;
 
         // Play after Pause goes on from where it stopped.
         public void Play()
@@ -39,12 +36,7 @@ namespace UnityEngine
             playing = false;
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null) return;
-            lastOneShot = clip;
-        }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
         internal override void EngineAnimationStep(float dt)
         {

@@ -50,7 +50,6 @@ namespace UnityEngine
     // Every state's clip lasts 1 s; normalizedTime keeps growing past 1 as a looping clip's does.
     public class Animator : Behaviour
     {
-        public float speed = 1f;
         [NonSerialized] string state = "";
         [NonSerialized] float time;
         [NonSerialized] readonly Dictionary<string, int> ints = new Dictionary<string, int>();
@@ -66,6 +65,6 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) => ints[name] = value;
 
-        internal override void EngineAnimationStep(float dt) => time += dt * speed;
+        internal override void EngineAnimationStep(float dt) => time += dt;
     }
 }

@@ -18,9 +18,7 @@ namespace UnityEngine
     }
 
     public class YieldInstruction { }
-    public class CustomYieldInstruction : YieldInstruction { public virtual bool keepWaiting => false; }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) => this.seconds = seconds; }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitUntil : YieldInstruction { internal readonly Func<bool> predicate; public WaitUntil(Func<bool> predicate) => this.predicate = predicate; }
     public sealed class WaitWhile : YieldInstruction { internal readonly Func<bool> predicate; public WaitWhile(Func<bool> predicate) => this.predicate = predicate; }
 
@@ -37,13 +35,7 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 
     public static class Engine
     {
@@ -322,7 +314,6 @@ namespace UnityEngine
                     WaitUntil u => Test(co, u.predicate, true),
                     WaitWhile w => Test(co, w.predicate, false),
                     Coroutine c => c.finished,
-                    CustomYieldInstruction y => !y.keepWaiting,
                     _ => true,
                 };
                 if (ready && !co.finished) Advance(co);
@@ -468,16 +459,7 @@ namespace UnityEngine
         {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
             if (f.DeclaringType.Assembly == stubs) return true;
-            return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && SerializableType(f.FieldType);
-        }
-
-        static bool SerializableType(Type t)
-        {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            if (t.IsArray) return t.GetArrayRank() == 1 && SerializableType(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(t.GetGenericArguments()[0]);
-            if (typeof(Delegate).IsAssignableFrom(t) || t.Assembly == typeof(object).Assembly || t.IsAbstract) return false;
-            return t.IsValueType && t.Assembly == stubs || t.IsSerializable;
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && JsonUtility.SerializableType(f.FieldType);
         }
 
         static IEnumerable<FieldInfo> Fields(Type type)
@@ -515,7 +497,7 @@ namespace UnityEngine
                 result = list;
                 return true;
             }
-            if (!SerializableType(t)) return false;
+            if (!JsonUtility.SerializableType(t)) return false;
             if (t.IsValueType)
             {
                 if (t.Assembly != stubs) CopyFields(v, v, t, map, depth + 1);
@@ -560,7 +542,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {

@@ -85,7 +85,6 @@ namespace UnityEngine
             get => m_tag;
             set { Engine.Retag(this, m_tag, value); m_tag = value; }
         }
-        public bool CompareTag(string t) => m_tag == t;
 
         public void SetActive(bool value)
         {
@@ -121,18 +120,6 @@ namespace UnityEngine
         }
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            if (!includeInactive && !activeInHierarchy) return default;
-            var own = GetComponent<T>();
-            if (own != null && !own.Equals(null)) return own;
-            foreach (Transform child in m_transform.children.ToList())
-            {
-                var found = child.gameObject.GetComponentInChildren<T>(includeInactive);
-                if (found != null && !found.Equals(null)) return found;
-            }
-            return default;
-        }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
@@ -144,15 +131,6 @@ namespace UnityEngine
             if (!includeInactive && !go.activeInHierarchy) return;
             list.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.m_transform.children) Collect(child.gameObject, list, includeInactive);
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null && !c.Equals(null)) return c;
-            }
-            return default;
         }
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
@@ -181,9 +159,7 @@ namespace UnityEngine
         public T GetComponent<T>() => m_go.GetComponent<T>();
         public Component GetComponent(Type type) => m_go.GetComponent(type);
         public T[] GetComponents<T>() => m_go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => m_go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
         public void SendMessage(string methodName, object value = null) => m_go.SendMessage(methodName, value);
 
         // Frame hooks for stand-in components that move on by themselves (physics, animation).

@@ -104,14 +104,10 @@ namespace UnityEngine
         public Quaternion localRotation { get => Quaternion.Euler(0f, 0f, m_localAngle); set => m_localAngle = value.eulerAngles.z; }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => WorldAngle = value.z; }
         public void Rotate(float x, float y, float z) => m_localAngle += z;
-        public void Rotate(Vector3 euler) => m_localAngle += euler.z;
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta;
-        public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
     }
 }

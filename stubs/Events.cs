@@ -9,9 +9,6 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     public enum PersistentListenerMode { EventDefined, Object, Int, Float, String, Bool }
 
     // One inspector-wired call: a method by name on a target, with an optional fixed argument.

@@ -23,11 +23,10 @@ namespace UnityEngine
             NullValueHandling = NullValueHandling.Include,
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
+            return JsonConvert.SerializeObject(obj, Formatting.None, settings);
         }
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
@@ -37,14 +36,15 @@ namespace UnityEngine
             return JsonConvert.DeserializeObject(json, type, settings);
         }
 
+        // The types Unity's serializer takes; the engine's copying and field defaults use it too.
         internal static bool SerializableType(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return t.GetArrayRank() == 1 && !IsCollection(t.GetElementType()) && SerializableType(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                 return !IsCollection(t.GetGenericArguments()[0]) && SerializableType(t.GetGenericArguments()[0]);
-            if (t.Assembly == typeof(object).Assembly || t.IsAbstract || t.IsInterface || t.IsGenericTypeDefinition) return false;
-            return t.IsSerializable;
+            if (typeof(Delegate).IsAssignableFrom(t) || t.Assembly == typeof(object).Assembly || t.IsAbstract || t.IsInterface || t.IsGenericTypeDefinition) return false;
+            return t.IsValueType && t.Assembly == typeof(Object).Assembly || t.IsSerializable;
         }
 
         static bool IsCollection(Type t) => t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);

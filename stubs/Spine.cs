@@ -7,21 +7,12 @@ using System.Collections.Generic;
 
 namespace Spine
 {
-    public class Animation
-    {
-        public string Name { get; }
-        public float Duration { get; }
-        public Animation(string name, float duration = 1f)
-        {
-            Name = name;
-            Duration = duration;
-        }
-    }
+    // Every animation lasts 1 s (AnimationState.Duration); the stand-in keeps nothing else of it.
+    public class Animation { }
 
     public class TrackEntry
     {
-        public Animation Animation { get; internal set; }
-        public bool Loop { get; internal set; }
+        internal bool loop;
         internal float time;
         public event AnimationState.TrackEntryDelegate Complete;
 
@@ -32,16 +23,17 @@ namespace Spine
     {
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
 
+        const float Duration = 1f;
         readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
-            => SetAnimation(trackIndex, new Animation(animationName), loop);
+            => SetAnimation(trackIndex, new Animation(), loop);
 
         public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
         {
             if (animation == null) throw new ArgumentNullException(nameof(animation));
             while (tracks.Count <= trackIndex) tracks.Add(null);
-            var entry = new TrackEntry { Animation = animation, Loop = loop };
+            var entry = new TrackEntry { loop = loop };
             tracks[trackIndex] = entry;
             return entry;
         }
@@ -52,12 +44,11 @@ namespace Spine
             {
                 TrackEntry entry = tracks[i];
                 if (entry == null) continue;
-                float duration = entry.Animation.Duration, before = entry.time;
+                float before = entry.time;
                 entry.time += delta;
-                if (duration <= 0f) continue;
-                bool ended = entry.Loop
-                    ? Math.Floor(entry.time / duration) > Math.Floor(before / duration)
-                    : before < duration && entry.time >= duration;
+                bool ended = entry.loop
+                    ? Math.Floor(entry.time / Duration) > Math.Floor(before / Duration)
+                    : before < Duration && entry.time >= Duration;
                 if (ended) entry.OnComplete();
             }
         }
@@ -71,7 +62,7 @@ namespace Spine.Unity
         [NonSerialized] Animation animation;
         public AnimationReferenceAsset(string animationName) => name = animationName;
 
-        public Animation Animation => animation ??= new Animation(name);
+        public Animation Animation => animation ??= new Animation();
 
         public static implicit operator Animation(AnimationReferenceAsset asset) => asset?.Animation;
     }

@@ -14,7 +14,7 @@ public class LevelRulesTests
     static readonly string[] Five = Enumerable.Range(0, 8).Select(r => string.Join(" ", Enumerable.Range(0, 8).Select(c => 1 + (r + c) % 5))).ToArray();
 
     /// <summary>On level 1 anew, paints the calm board, then the given cells ("r c token"), swipes, and
-    /// returns the session and the cells whose pieces were destroyed a second later.</summary>
+    /// returns the session and the cells whose pieces the turn destroys, before anything falls.</summary>
     static (Session s, HashSet<(int, int)> gone) Swipe(string swipe, params string[] cells)
     {
         var s = Lv.Open(1);
@@ -28,7 +28,8 @@ public class LevelRulesTests
         }
         Assert.Empty(g.GetComponent<MatchControllerV2>().isMatch3Board(Lv.Colours(g)));
         var pieces = Lv.Pieces(g);
-        s.Do("swipe " + swipe, "wait 1");
+        s.Do("swipe " + swipe);
+        for (int i = 0; i < 120 && Lv.Gone(g, pieces).Count == 0; i++) Engine.Frame();
         return (s, Lv.Gone(g, pieces));
     }
 

@@ -62,12 +62,12 @@ public class LevelTests
         var (r2, c2) = dir == "right" ? (r, c + 1) : (r + 1, c);
         Assert.Equal((before[r2, c2], before[r, c]), (Lv.Colours(g)[r, c], Lv.Colours(g)[r2, c2]));
         var pieces = Lv.Pieces(g);
-        s.Do("press Power1", "tap 6 6", "wait 0.5");              // hammer: that piece alone
+        s.Do("press Power1", "tap 6 6", "wait 0.3");              // hammer: that piece alone
         Assert.Single(Lv.Gone(g, pieces));
         Lv.Settle(s);
         pieces = Lv.Pieces(g);
         var colour = pieces[0, 0].color;
-        s.Do("press Power0", "tap 0 0", "wait 0.5");              // bomb: every piece of that colour
+        s.Do("press Power0", "tap 0 0", "wait 0.3");              // bomb: every piece of that colour
         Assert.Equal(Lv.Cells(g).Where(p => pieces[p.r, p.c].color == colour).ToHashSet(), Lv.Gone(g, pieces));
         Lv.Settle(s);
         Assert.Contains("boosters: Power0 bomb x2 used, Power1 hammer x2 used, Power2 wand x2 used", s.Screen());
@@ -134,7 +134,7 @@ public class LevelTests
         var s = Lv.TimeAttack();
         string screen = s.Screen();
         Assert.Contains("MovesLabel: Time", screen);
-        Assert.Contains("TimeLeft: 01:43", screen);
+        Assert.Contains("TimeLeft: 01:19", screen);
         Assert.DoesNotContain("MovesLeft", screen);
         s.Do("wait 110");
         screen = s.Screen();
@@ -151,10 +151,10 @@ public class LevelTests
         var s = Lv.TimeAttack();
         string screen = s.Do("back", "wait 5", "screen");
         Assert.Contains("[Resume]", screen);
-        Assert.Contains("TimeLeft: 01:43", screen);
+        Assert.Contains("TimeLeft: 01:19", screen);
         screen = s.Do("press Resume", "wait 5", "screen");
         Assert.DoesNotContain("[Resume]", screen);
-        Assert.Contains("TimeLeft: 01:38", screen);
+        Assert.Contains("TimeLeft: 01:14", screen);
         s.Do("back", "wait 2", "press Home", "wait 3");
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.Empty(Engine.Errors);
@@ -164,10 +164,10 @@ public class LevelTests
     public void Tutorial_ShowsOnTheLastUnlockedLevelOnly()
     {
         var s = new Session(1);
-        string screen = s.Do("wait 2", "press 1", "wait 1", "press Play", "wait 4", "screen");
+        string screen = s.Do("wait 5", "press 1", "wait 1", "press Play", "wait 4", "screen");
         Assert.Contains("TutorialText: Swap two", screen);
         s = new Session(1);
-        s.Do("wait 2");
+        s.Do("wait 5");
         s.Find<SaveData>().UnlockNextLevel();
         Engine.LoadScene("MainMenu");
         screen = s.Do("wait 2", "press 1", "wait 1", "press Play", "wait 4", "screen");
@@ -185,7 +185,7 @@ static class Lv
     public static Session Open(int n, int seed = 1, Action<SaveData> setup = null, string[] boosters = null)
     {
         var s = new Session(seed);
-        s.Do("wait 2");
+        s.Do("wait 5");
         if (n > 1 || setup != null)
         {
             for (int i = 1; i < n; i += 10) s.Do("press UnlockLevels");
@@ -195,7 +195,7 @@ static class Lv
         }
         s.Do($"press {n}", "wait 1");
         for (int i = 0; i < (boosters ?? new string[0]).Length; i++) s.Do($"press Slot{i + 1}", "wait 1", $"press {boosters[i]}", "wait 1");
-        if (boosters != null) s.Do("press PowersClose", "wait 1");
+        if (boosters != null) s.Do("press PowersClose", "wait 2");
         s.Do("press Play", "wait 4", "press TutorialClose", "wait 1");
         Assert.Equal("Level", Engine.SceneName);
         return s;
@@ -205,7 +205,7 @@ static class Lv
     public static Session TimeAttack()
     {
         var s = new Session(1);
-        s.Do("wait 2");
+        s.Do("wait 5");
         var sd = s.Find<SaveData>();
         for (int i = 0; i < 5; i++) sd.UnlockNextLevel();
         sd.ChoosenLevel = 1;

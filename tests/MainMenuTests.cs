@@ -75,15 +75,25 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void Settings_SlidersAndLanguageButtonsChangeTheGame()
+    public void Settings_SlidersAndLanguageButtonsChangeTheGame_TheMutesRestoreTheVolumes()
     {
         var s = Menu();
-        s.Do("press Menu", "wait 1", "press Settings", "wait 2", "slide MusicSlider 0.4", "press NextLang", "wait 1");
+        var music = GameObject.FindGameObjectWithTag("Music").GetComponent<AudioSource>();
+        var sounds = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
+        s.Do("press Menu", "wait 1", "press Settings", "wait 2", "slide MusicSlider 0.4", "slide SoundSlider 0", "press NextLang", "wait 1");
         string screen = s.Screen();
         Assert.Contains("SettingsTitle: Einstellungen", screen);
         Assert.Contains("MissionsText: Missionen", screen);
         Assert.Contains("MusicSlider = 0.40", screen);
-        Assert.Equal(0.2f, GameObject.FindGameObjectWithTag("Music").GetComponent<AudioSource>().volume, 3);
+        Assert.Equal((0.4f, 0.2f, 0f), (Data(s).GetMusic().volume, music.volume, sounds.volume));   // stored whole, played at half
+        s.Do("press PrevLang", "press PrevLang");
+        Assert.Contains("SettingsTitle: Настройки", s.Screen());                                  // the languages wrap round
+        s.Do("press NextLang", "press SettingsClose", "wait 2", "press Audio", "wait 1", "press MusicMute");
+        Assert.Equal(0, Data(s).GetLanguage());
+        Assert.Equal((0f, true, 0f), (Data(s).GetMusic().volume, Data(s).GetMusic().mutedByButton, music.volume));
+        s.Do("press MusicMute", "press Settings", "wait 2");
+        Assert.Equal((0.4f, 0.2f), (Data(s).GetMusic().volume, music.volume));
+        Assert.Contains("MusicSlider = 0.40\nSoundLabel: Sound\nSoundSlider = 0.00", s.Screen());
         Assert.Empty(Engine.Errors);
     }
 
@@ -181,39 +191,6 @@ public class MainMenuTests
         Assert.Equal(new[] { -1, 2, -1 }, Slots());
         s.Do("press PowersClose", "wait 2", "press Play");
         Assert.Equal((false, true, 1), (Data(s).GetPower(0).inUseInLevel, Data(s).GetPower(2).inUseInLevel, Data(s).GetPower(2).pos));
-        Assert.Empty(Engine.Errors);
-    }
-
-    [Fact]
-    public void RankBar_PaysItsPrizeInCoinsAndAsksMoreXpEachRank()
-    {
-        var s = Menu();
-        Data(s).AddXP(120);
-        Assert.Contains("XP: 100/100", s.Screen());
-        s.Do("press Prize", "wait 2");
-        Assert.Contains("Coins: 175\nPrizeCoins: 110\nRankNow: 2\nRankNext: 3\nXP: 20/150", s.Screen());
-        Data(s).AddXP(130);
-        s.Do("press Prize");
-        Assert.Equal(225, Data(s).GetTierSystem().requiredXP);
-        Assert.Empty(Engine.Errors);
-    }
-
-    [Fact]
-    public void Volumes_AreStoredWhole_PlayAtHalf_AndTheMutesRestoreThem_LanguagesWrapRound()
-    {
-        var s = Menu();
-        var music = GameObject.FindGameObjectWithTag("Music").GetComponent<AudioSource>();
-        var sounds = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
-        s.Do("press Menu", "wait 1", "press Settings", "wait 2", "slide MusicSlider 0.6", "slide SoundSlider 0", "press Audio", "wait 1", "press MusicMute");
-        Assert.Equal((0f, true, 0f), (Data(s).GetMusic().volume, Data(s).GetMusic().mutedByButton, music.volume));
-        Assert.Contains("MusicSlider = 0.00\nSoundLabel: Sound\nSoundSlider = 0.00", s.Screen());
-        s.Do("press MusicMute");
-        Assert.Equal((0.6f, 0.3f, 0f), (Data(s).GetMusic().volume, music.volume, sounds.volume));
-        s.Do("press PrevLang");
-        Assert.Equal(6, Data(s).GetLanguage());
-        for (int i = 0; i < 7; i++) s.Do("press NextLang");
-        Assert.Equal(6, Data(s).GetLanguage());
-        Assert.Contains("SettingsTitle: Настройки", s.Screen());
         Assert.Empty(Engine.Errors);
     }
 }

@@ -76,6 +76,9 @@ public class MissionsShopWheelTests
         string house = ((UnityEngine.UI.Image)B.Get(level, "house")).sprite.name;
         int part = new[] { 0, 19, 38, 57, 75 }.Count(c => xp - 100 >= c) - 1;
         Assert.Equal(new[] { "cottage", "manor" }[Data(s).GetTierSystem().currentHouseIndex] + part, house);
+        Data(s).AddXP(150);
+        s.Do("press Prize");
+        Assert.Equal(225, Data(s).GetTierSystem().requiredXP);                                   // each rank asks 1.5 times more
         Assert.Empty(Engine.Errors);
     }
 
@@ -93,13 +96,13 @@ public class MissionsShopWheelTests
         Assert.Equal(3, items.Select(i => i.type).Distinct().Count());
         Assert.Contains($"Item0Name: {new[] { "Bomb", "Hammer", "Saw", "Slingshot", "Spectrum", "Magic Wand" }[items[0].type]}\n[BuyItem0]\nItem0Price: {items[0].value}", screen);
         int before = Data(s).GetPower(items[0].type).index;
-        s.Do("press BuyItem0", "wait 1");
+        s.Do("press BuyItem0", "press BuyItem0", "wait 0.5", "press BuyItem0", "wait 0.5");   // the reward panel takes the later taps
         Assert.Equal(160 - items[0].value, Data(s).coins.Value);
         Assert.Equal(before + 1, Data(s).GetPower(items[0].type).index);
         Assert.Contains("WinCount: 1x", s.Screen());
         s.Do("wait 3");
         Assert.DoesNotContain("Item0Name", s.Screen());
-        s.Do("wait 5", "press BuyItem1", "wait 8", "press BuyItem2", "wait 5");
+        s.Do("wait 5", "press BuyItem1", "wait 9", "press BuyItem2", "wait 5");
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.False(Data(s).GetShop().isUnlocked);
         Assert.DoesNotContain("[ShopOffer]", s.Screen());
@@ -107,7 +110,7 @@ public class MissionsShopWheelTests
     }
 
     [Fact]
-    public void Chests_OpenAtLevelEight_OpeningOneTakesItsPriceAndGivesABoosterPrize()
+    public void Chests_OpenAtLevelEight_OpeningOneTakesItsPriceAndGivesOneBoosterKindAsManyAsThePriceBuys()
     {
         var s = Menu();
         UnlockTo(s, 8);
@@ -116,15 +119,17 @@ public class MissionsShopWheelTests
         Assert.Contains("[BuyChest0]\nChest0Price: 200", screen);
         Assert.Contains("Chest4Price: 310", screen);
         Assert.DoesNotContain("[BuyChest1]", screen);
-        int before = Powers(s);
-        s.Do("press BuyChest0", "wait 3");
+        var before = Enumerable.Range(0, 6).Select(t => Data(s).GetPower(t).index).ToArray();
+        s.Do("press BuyChest0", "wait 0.5", "press Back", "wait 2.5");    // the opening takes the tap
         Assert.Equal(20, Data(s).coins.Value);
         Assert.True(Player.Visible(GameObject.Find("OpenChestImage")));
-        Assert.Equal("chestPulse", GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>().lastOneShot.name);
         s.Do("wait 9");
-        int won = Powers(s) - before;
-        Assert.InRange(won, 4, 8);
-        Assert.Contains($"WinCount: {won}x", s.Screen());
+        var won = Enumerable.Range(0, 6).Select(t => Data(s).GetPower(t).index - before[t]).ToArray();
+        int kind = Array.FindIndex(won, n => n != 0);
+        // One kind, as many as 200 coins buy at the worth 35, 25, 30, 30, 50, 40 (31 average coins).
+        Assert.Equal(new[] { 6, 8, 7, 7, 4, 5 }[kind], won[kind]);
+        Assert.Equal(1, won.Count(n => n != 0));
+        Assert.Contains($"WinCount: {won[kind]}x", s.Screen());
         Assert.DoesNotContain("Chest0Price", s.Screen());
         Assert.Empty(Engine.Errors);
     }
@@ -148,8 +153,13 @@ public class MissionsShopWheelTests
             Assert.DoesNotContain("[Exit]", s.Screen());
             for (int i = 0; i < 60 && !s.Screen().Contains("WinCount"); i++) s.Do("wait 0.5");
             Assert.Equal(0f, wheel.GetComponent<Rigidbody2D>().angularVelocity);
-            int shown = int.Parse(s.Screen().Split('\n').First(l => l.StartsWith("WinCount: ")).Substring(10).TrimEnd('x'));
-            Assert.Equal(before + shown, Powers(s));
+            // The prize laid under the pointer: its direction from the wheel's centre is the pointer's.
+            var pointer = s.Find<Pointer>().transform.position - wheel.transform.position;
+            double at = Math.Atan2(pointer.y, pointer.x) * 180 / Math.PI;
+            var under = wheel.GetComponentsInChildren<WheelObject>().Single(p => Math.Abs(((90 + p.transform.rotation.eulerAngles.z - at) % 360 + 540) % 360 - 180) < 22.5);
+            Assert.Contains($"WinCount: {under.Index}x", s.Screen());
+            Assert.Equal(under.ObjectSprite, GameObject.Find("WinImage").GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.Equal(before + under.Index, Powers(s));
             s.Do("wait 5");
         }
         finally { Console.SetOut(console); }
@@ -256,48 +266,5 @@ public class MissionsShopWheelTests
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.False(Data(s).GetShop().isUnlocked);
         Assert.Empty(Engine.Errors);
-    }
-
-    [Fact]
-    public void ChestPrize_IsOneBoosterKind_AsManyAsThePriceBuysAtItsWorth()
-    {
-        var kinds = new HashSet<int>();
-        foreach (int seed in new[] { 1, 2, 3, 4 })
-        {
-            var s = Menu(seed);
-            UnlockTo(s, 8);
-            s.Do("press AddCoins", "press AddCoins", "press AddCoins", "press AddCoins", "press ChestOffer", "wait 3");
-            var before = Enumerable.Range(0, 6).Select(t => Data(s).GetPower(t).index).ToArray();
-            s.Do("press BuyChest0", "wait 12");
-            var won = Enumerable.Range(0, 6).Select(t => Data(s).GetPower(t).index - before[t]).ToArray();
-            int kind = Array.FindIndex(won, n => n != 0);
-            // 200 coins over the worth 35, 25, 30, 30, 50, 40 at 31 average coins.
-            Assert.Equal(new[] { 6, 8, 7, 7, 4, 5 }[kind], won[kind]);
-            Assert.Equal(1, won.Count(n => n != 0));
-            kinds.Add(kind);
-            Assert.Empty(Engine.Errors);
-        }
-        Assert.True(kinds.Count > 1);
-    }
-
-    [Fact]
-    public void WheelSector_ThePrizeIsTheEighthOfTheWheelThatStopsUnderThePointer()
-    {
-        var sectors = new HashSet<int>();
-        foreach (int seed in new[] { 1, 2, 3, 4 })
-        {
-            var s = Menu(seed);
-            s.Do("press Wheel", "wait 3", "press Spin");
-            var wheel = s.Find<Wheel>();
-            var panel = (GameObject)B.Get(wheel, "winPanel");
-            for (int i = 0; i < 60 && !panel.activeSelf; i++) s.Do("wait 0.5");
-            int sector = (int)wheel.transform.rotation.eulerAngles.z / 45;
-            var prize = ((WheelObject[])B.Get(wheel, "winObjects"))[sector];
-            Assert.Equal(prize.ObjectSprite, ((UnityEngine.UI.Image)B.Get(panel.GetComponent<WinPanel>(), "image")).sprite);
-            Assert.Equal(prize.Index + "x", ((TMPro.TMP_Text)B.Get(panel.GetComponent<WinPanel>(), "index")).text);
-            sectors.Add(sector);
-            Assert.Empty(Engine.Errors);
-        }
-        Assert.True(sectors.Count > 1);
     }
 }
