@@ -31,13 +31,9 @@ public static class ShopScene
         var chests = B.Obj("Chests", root);
         chests.tag = "Chests";
 
-        var win = B.Cover(B.Obj("WinPanel", root, typeof(CanvasGroup)));
+        var win = B.RewardPanel<WinPanelShop>(root).gameObject;
         var opening = B.Cover(B.Obj("OpenChestPanel", root, typeof(CanvasGroup)));
-        win.AddComponent<WinPanelShop>()
-            .Set("image", B.Add<Image>("WinImage", win.transform))
-            .Set("index", B.Text("WinCount", win.transform))
-            .Set("cg", win.GetComponent<CanvasGroup>())
-            .Set("bg", B.Add<Image>("WinBackground", win.transform).transform)
+        win.GetComponent<WinPanelShop>()
             .Set("openChest", opening)
             .Set("skeleton", keeper);
         win.SetActive(false);

@@ -34,13 +34,7 @@ public static class WheelScene
         }
 
         var spinButton = B.Button("Spin", canvas);
-        var win = B.Cover(B.Obj("WinPanel", canvas, typeof(CanvasGroup)));
-        win.AddComponent<WinPanel>()
-            .Set("image", B.Add<Image>("WinImage", win.transform))
-            .Set("index", B.Text("WinCount", win.transform))
-            .Set("cg", win.GetComponent<CanvasGroup>())
-            .Set("bg", B.Add<Image>("WinBackground", win.transform).transform)
-            .Set("clipToPlay", B.Clip("wheelWin"));
+        var win = B.RewardPanel<WinPanel>(canvas).Set("clipToPlay", B.Clip("wheelWin")).gameObject;
         win.SetActive(false);
 
         var wheel = wheelGo.AddComponent<Wheel>()
