@@ -17,21 +17,27 @@ public class CoinObject : MonoBehaviour
 
     private IEnumerator FlyToCounter(float delay, float time)
     {
-        yield return new WaitForSeconds(delay);
-
-        GameObject counter = GameObject.FindGameObjectWithTag("Coins");
-        Vector3 velocity = Vector3.zero;
-
-        // A quarter of the flight time as smoothing brings the coin within a fraction of a
-        // percent of the counter by the end of the flight, easing out as it arrives.
-        for (float t = 0f; t < time; t += Time.deltaTime)
-        {
-            transform.position = Vector3.SmoothDamp(transform.position, counter.transform.position, ref velocity, time / 4f);
-            yield return null;
-        }
+        yield return FlyTo(transform, "Coins", delay, time);
 
         // The setter refreshes every coins counter.
         GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().coins.Value += value;
         Destroy(gameObject);
+    }
+
+    /// <summary>Waits, then flies the mover to the object tagged so over the given time.</summary>
+    public static IEnumerator FlyTo(Transform mover, string tag, float delay, float time)
+    {
+        yield return new WaitForSeconds(delay);
+
+        GameObject target = GameObject.FindGameObjectWithTag(tag);
+        Vector3 velocity = Vector3.zero;
+
+        // A quarter of the flight time as smoothing brings the mover within a fraction of a
+        // percent of the target by the end of the flight, easing out as it arrives.
+        for (float t = 0f; t < time; t += Time.deltaTime)
+        {
+            mover.position = Vector3.SmoothDamp(mover.position, target.transform.position, ref velocity, time / 4f);
+            yield return null;
+        }
     }
 }

@@ -21,18 +21,7 @@ public class XPObject : MonoBehaviour
 
     private IEnumerator FlyToRankBar(float delay)
     {
-        yield return new WaitForSeconds(delay);
-
-        GameObject rankBar = GameObject.FindGameObjectWithTag("Level");
-        Vector3 velocity = Vector3.zero;
-
-        // Same easing as CoinObject: a quarter of the flight time as smoothing.
-        for (float t = 0f; t < time; t += Time.deltaTime)
-        {
-            transform.position = Vector3.SmoothDamp(transform.position, rankBar.transform.position, ref velocity, time / 4f);
-            yield return null;
-        }
-
+        yield return CoinObject.FlyTo(transform, "Level", delay, time);
         Destroy(gameObject);
     }
 }
