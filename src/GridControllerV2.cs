@@ -1250,15 +1250,15 @@ public class GridControllerV2 : MonoBehaviour
                 AudioSource playSwapSound = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
                 playSwapSound.PlayOneShot(swapClips[1], playSwapSound.volume);
 
-                int x1 = drag.start.x;
-                int y1 = drag.start.y;
+                int x1 = start.x;
+                int y1 = start.y;
 
-                int x2 = drag.end.x;
-                int y2 = drag.end.y;
+                int x2 = end.x;
+                int y2 = end.y;
 
                 //move pieces
-                piecesGrid[x1, y1].Swipe(drag.end, GetWorldPosition(drag.end), swapTime);
-                piecesGrid[x2, y2].Swipe(drag.start, GetWorldPosition(drag.start), swapTime);
+                piecesGrid[x1, y1].Swipe(end, GetWorldPosition(end), swapTime);
+                piecesGrid[x2, y2].Swipe(start, GetWorldPosition(start), swapTime);
 
                 PieceControllerV2 pieceCache = piecesGrid[x1, y1];
                 piecesGrid[x1, y1] = piecesGrid[x2, y2];
@@ -1991,9 +1991,9 @@ public class GridControllerV2 : MonoBehaviour
     }
 
     /// <summary>
-    /// After a refill, turns hasToSpawnDropper of the newly spawned pieces into droppers. A pick
-    /// that is already a dropper is retried. The spawn list is emptied only when something was
-    /// spawned.
+    /// After a refill, turns hasToSpawnDropper of the newly spawned pieces into droppers, as many
+    /// as there are plain ones. A pick that is already a dropper is retried. The spawn list is
+    /// emptied only when something was spawned.
     /// </summary>
     void SetDropperJewelOnSpawnedJewels()
     {
@@ -2003,7 +2003,7 @@ public class GridControllerV2 : MonoBehaviour
         }
         else
         {
-            for (int i = 0; i < hasToSpawnDropper; i++)
+            for (int i = 0; i < hasToSpawnDropper && spawnedJewels.Exists(j => !j.IsJewelADropper()); i++)
             {
                 int num = Random.Range(0, spawnedJewels.Count);
                 if(spawnedJewels[num].IsJewelADropper())

@@ -89,7 +89,7 @@ public class MatchControllerV2 : MonoBehaviour {
                 }
             }
 
-        } else if (verticalMatch.Count == 4 || horizontalMatch.Count == 4) {
+        } else if ((verticalMatch.Count == 4 || horizontalMatch.Count == 4) && verticalMatch.Count < 5 && horizontalMatch.Count < 5) {
             if (piece.IsJewelABomb ()) {
                 pieceIsBomb = true;
             } else {
@@ -324,7 +324,6 @@ public class MatchControllerV2 : MonoBehaviour {
                             piece.MoveIntoJewel (VMatch.centerPiece[j].position, GCv2.mijTime);
                         }
                     }
-                    GCv2.jewelsListsForTileSpecials.Add (piece.position);
                 }
             }
         }

@@ -20,6 +20,7 @@ public class MoreMovesPanel : MonoBehaviour {
 
     private void OnEnable() {
         hasToOpen = true;
+        closeAndPlay = false;
         cg = GetComponent<CanvasGroup>();
         SaveData.Coins coins = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().coins;
         coins.Value = coins.Value;
@@ -67,6 +68,7 @@ public class MoreMovesPanel : MonoBehaviour {
     
 
     public void BuyMoves() {
+        if (closeAndPlay) return;
         // Coins are taken before the close starts; nothing here checks that the balance covers the
         // price.
         GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().coins.Value -= price;

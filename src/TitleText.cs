@@ -56,6 +56,7 @@ public class TitleText : MonoBehaviour
     /// </summary>
     public void Show(){
         if(isShowing){
+            StopAllCoroutines();
             hasToOpenResize = false;
             hasToClose = false;
             transform.localScale = Vector3.zero;

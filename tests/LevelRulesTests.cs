@@ -70,6 +70,15 @@ public class LevelRulesTests
         string shown = "";
         for (int i = 0; i < 240 && !shown.Contains("Message: Great!"); i++) shown = s.Do("wait 0.5", "screen");
         Assert.Contains("Message: Great!", shown);
+
+        // Two line bombs in the 1 1 1 1 down column 3 clear rows 2 and 5; column 0 falls into a line
+        // of five, whose centre takes one of its two slime layers.
+        s = Lv.Open(5);
+        Lv.Paint(s.Find<GridControllerV2>(), 0, "2 3 4 5 1 2 3", "2 4 5 5 2 3 4", "3 5 1 1H 3 4 5", "2 1 2 3 1 5 1", "2 2 3 1 5 1 2", "4 3 4 1H 1 2 3", "2 4 5 2 3 3 4");
+        s.Do("swipe 3 4 left");
+        string centre = "";
+        for (int i = 0; i < 200 && !centre.StartsWith("CB"); i++) centre = Lv.Cell(s.Do("wait 0.05", "screen"), 4, 0);
+        Assert.Equal("CB+slime1", centre);
         Assert.Empty(Engine.Errors);
     }
 

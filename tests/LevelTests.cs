@@ -18,6 +18,8 @@ public class LevelTests
         s.Do($"swipe {r} {c} {dir}", "wait 1");
         Assert.Equal(before, Lv.Colours(g));
         Assert.Contains("moves left: 20", s.Screen());
+        s.Do($"swipe {r} {c} {dir}", "tap 0 0", "wait 1");                // a tap while it swaps back
+        Assert.Equal(before, Lv.Colours(g));
 
         (r, c, dir) = Lv.Swap(g, true);
         s.Do($"swipe {r} {c} {dir}");
@@ -113,7 +115,7 @@ public class LevelTests
         string screen = s.Screen();
         Assert.Contains("MovesPrice: 450", screen);
         Assert.Contains("[BuyMoves]", screen);
-        screen = s.Do("press BuyMoves", "wait 2", "screen");
+        screen = s.Do("press BuyMoves", "press BuyMoves", "wait 2", "screen");   // the second tap, as it fades, pays nothing
         Assert.Contains("Coins: 550", screen);
         Assert.Contains("moves left: 5", screen);
 
