@@ -24,12 +24,12 @@ public class OpenningItemPanel : MonoBehaviour
     {
         //получаем выигранный приз
         prizeItem = ochp.GetPrizes();
+        types.Clear();
         int i = 0;
         foreach (var item in sis)
         {
             int type = 0;
-            // Needs at least as many item types as slots, and types is never cleared, so a second
-            // call needs more types still. Otherwise this loop never ends.
+            // Needs at least as many item types as slots. Otherwise this loop never ends.
             do
             {
                 //выбираем случайный предмет на позиции объекта
