@@ -153,7 +153,8 @@ public class MapInfo : MonoBehaviour {
             sounds.PlayOneShot(buttonClick, sounds.volume);
         }
 
-        // Every click starts another self-repeating refresh loop, so the loops add up.
+        // Stops the refresh loop an earlier click started, so only one runs.
+        StopAllCoroutines();
         StartCoroutine(UpdateButtonsEvery(0.5f));
 
         // If the button is not in levelsInMap, the index is -1 and this throws.
@@ -185,7 +186,7 @@ public class MapInfo : MonoBehaviour {
                 levelsInMap[i].SetChoosenLevel(false);
         }
 
-        // Recursing through yield return nests one more coroutine per cycle instead of looping.
-        yield return UpdateButtonsEvery(time);
+        // Starts the next cycle as a new coroutine and ends this one, so nothing nests.
+        StartCoroutine(UpdateButtonsEvery(time));
     }
 }

@@ -65,6 +65,9 @@ public class MainMenuTests
         Assert.Contains("error: no button 2", s.Do("press 2"));
         s.Do("press 1", "wait 1");
         Assert.Contains("LevelTitle: Level 1\nGoalsTitle: Goals\nGoalCount: 12\n[Play]", s.Screen());
+        s.Do("press LevelClose", "wait 2", "press 1", "wait 1");                 // one refresh loop however often it is chosen
+        var routines = (System.Collections.IList)typeof(Engine).GetField("coroutines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(1, routines.Cast<object>().Count(c => B.Get(c, "owner") is MapInfo));
         s.Do("press Slot1", "press Bomb", "press PowersClose", "wait 2", "press Play", "wait 3");
         Assert.Equal("Level", Engine.SceneName);
         string save = Path.Combine(s.SaveFolder, "SaveData.json");
