@@ -929,7 +929,8 @@ public class SaveData : MonoBehaviour
         }
 
         yield return new WaitForSeconds(1);
-        yield return AddSecond();
+        // The next second runs as a new coroutine and this one ends, so nothing nests.
+        StartCoroutine(AddSecond());
     }
 
     public void ReloadShopOrChest()
