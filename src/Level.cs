@@ -97,10 +97,11 @@ public class Level : MonoBehaviour
         prize = coins;
         coinsText.text = coins.ToString();
 
-        // Picks the highest stage whose checkpoint the current XP has reached.
+        // Picks the highest stage whose checkpoint, a percentage of the required XP, the current
+        // XP has reached.
         for (int i = checkpoints.Count - 1; i >= 0; i--)
         {
-            if(tierSystem.currentXP >= checkpoints[i])
+            if(tierSystem.currentXP * 100f / tierSystem.requiredXP >= checkpoints[i])
             {
                 house.sprite = houses[currentHouseIndex].houseParts[i];
                 break;
@@ -167,13 +168,13 @@ public class Level : MonoBehaviour
 
         SaveData.TierSystem tierSystem = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetTierSystem();
 
-        // There is no break here, so the last match assigned is the lowest index, unlike
-        // RefreshValues.
+        // Picks the highest stage reached, as RefreshValues does.
         for (int i = checkpoints.Count - 1; i >= 0; i--)
         {
-            if (tierSystem.currentXP >= checkpoints[i])
+            if (tierSystem.currentXP * 100f / tierSystem.requiredXP >= checkpoints[i])
             {
                 house.sprite = houses[currentHouseIndex].houseParts[i];
+                break;
             }
         }
 

@@ -73,9 +73,11 @@ public class MissionsShopWheelTests
         s.Do("press Prize", "wait 2");
         Assert.Contains($"Coins: {coins + 75}\nPrizeCoins: 110\nRankNow: 2\nRankNext: 3\nXP: {xp - 100}/150", s.Screen());
         var level = s.Find<Level>();
-        string house = ((UnityEngine.UI.Image)B.Get(level, "house")).sprite.name;
-        int part = new[] { 0, 19, 38, 57, 75 }.Count(c => xp - 100 >= c) - 1;
-        Assert.Equal(new[] { "cottage", "manor" }[Data(s).GetTierSystem().currentHouseIndex] + part, house);
+        string House() => ((UnityEngine.UI.Image)B.Get(level, "house")).sprite.name;
+        int part = new[] { 0, 19, 38, 57, 75 }.Count(c => (xp - 100) * 100f / 150 >= c) - 1;   // the parts come at shares of the rank's XP
+        Assert.Equal(new[] { "cottage", "manor" }[Data(s).GetTierSystem().currentHouseIndex] + part, House());
+        Data(s).AddXP(157 - xp);                                                                  // 57 of 150: 38%, the third part
+        Assert.EndsWith("2", House());
         Data(s).AddXP(150);
         s.Do("press Prize");
         Assert.Equal(225, Data(s).GetTierSystem().requiredXP);                                   // each rank asks 1.5 times more
