@@ -16,6 +16,7 @@ public class EffectNearChest : MonoBehaviour
     private Vector3 endScale = Vector3.one;
     private Vector3 velocityPos = Vector3.zero;
     private Vector3 velocityScale = Vector3.zero;
+    private Vector3 baseEndScale = Vector3.zero;
 
     [SerializeField]
     private float smoothTimePos = 10.0f;
@@ -56,9 +57,11 @@ public class EffectNearChest : MonoBehaviour
 
         if(hasToScale)
         {
-            // This multiplies the stored endScale, so every call stacks. For example 1 becomes 3,
-            // then 9 or 1.5.
-            endScale *= Random.Range(0, 2) == 0 ? 3.0f : 0.5f;
+            // The first call keeps the inspector's endScale, and every call multiplies that one,
+            // so the target is 3 or 0.5 times it however often this runs.
+            if (baseEndScale == Vector3.zero)
+                baseEndScale = endScale;
+            endScale = baseEndScale * (Random.Range(0, 2) == 0 ? 3.0f : 0.5f);
             transform.localScale = startScale;
             smoothTimeScale = Random.Range(8.0f, 10.0f);
         }
