@@ -75,8 +75,7 @@ public class LevelDataJson : MonoBehaviour
 
     /// <summary>
     /// First pass: reads the JSON into flat arrays, one entry per cell, then LoadData reshapes
-    /// them. LoadData still runs when no asset is set, against whatever arrays are left from
-    /// before.
+    /// them. With no asset set neither pass runs.
     /// </summary>
     public void LoadDataFromJson()
     {
@@ -330,10 +329,8 @@ public class LevelDataJson : MonoBehaviour
                 }
             }
 
-            
+            LoadData();
         }
-
-        LoadData();
     }
 
     /// <summary>
