@@ -119,7 +119,11 @@ public class RollingButtons : MonoBehaviour
         foreach (GameObject g in buttons)
             g.transform.localPosition = transform.localPosition;
         if(background != null)
+        {
+            // RollDown hid the background's parent too, so it is shown again first.
+            background.transform.parent.gameObject.SetActive(true);
             background.gameObject.SetActive(true);
+        }
         rollUp = true;
         rollDown = false;
     }
