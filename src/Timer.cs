@@ -64,7 +64,7 @@ public class Timer : MonoBehaviour
         else
         {
             if (isButton)
-                sd.SetShopButton(gameObject);
+                sd.SetChestButton(gameObject);
 
             if (sd.GetChest().isUnlocked)
             {
