@@ -17,7 +17,7 @@ public class TouchDetector : MonoBehaviour
 
     private void Update()
     {
-        // Above 50 units per second of vertical velocity with a finger down, a restore is started
+        // Above 50 units per second of vertical velocity with a finger down, a block is started
         // every frame, each replacing the last tracked handle.
         if (Input.touchCount > 0 && (sr.velocity.y > 50 || sr.velocity.y < -50))
         {
@@ -27,8 +27,8 @@ public class TouchDetector : MonoBehaviour
     }
 
     /// <summary>
-    /// Scroll value callback; any movement restarts the 0.2 second delay before items stop taking
-    /// raycasts.
+    /// Scroll value callback; any movement restarts the 0.2 second delay before items take
+    /// raycasts again.
     /// </summary>
     public void Print(Vector2 value)
     {
@@ -46,8 +46,8 @@ public class TouchDetector : MonoBehaviour
     {
         yield return new WaitForSeconds(0.2f);
 
-        // Stops only the last started restore; earlier ones still running may switch raycasts back
-        // on.
+        // Stops only the last started block; earlier ones still running may switch raycasts back
+        // off.
         if (enumerator2 != null)
         {
             StopCoroutine(enumerator2);
@@ -60,8 +60,8 @@ public class TouchDetector : MonoBehaviour
             Image image = child.GetChild(0).GetComponent<Image>();
             if (image != null)
             {
-                image.raycastTarget = false;
-                Debug.Log("Changed raycast target to false");
+                image.raycastTarget = true;
+                Debug.Log("Changed raycast target to true");
             }
         }
     }
@@ -75,8 +75,8 @@ public class TouchDetector : MonoBehaviour
             Image image = child.GetChild(0).GetComponent<Image>();
             if (image != null)
             {
-                image.raycastTarget = true;
-                Debug.Log("Changed raycast target to true");
+                image.raycastTarget = false;
+                Debug.Log("Changed raycast target to false");
             }
         }
     }

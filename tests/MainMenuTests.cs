@@ -46,8 +46,9 @@ public class MainMenuTests
     public void Map_ScrollsTheBridgeSendsToMissionsAndTheDevButtonsPay()
     {
         var s = Menu();
-        s.Do("scroll up");
+        s.Do("scroll up", "wait 0.5");
         Assert.Equal(new[] { 21 }.Concat(Screen20(20).Take(16)), Shown(s));
+        Assert.DoesNotContain(s.Find<TouchDetector>().GetComponentsInChildren<UnityEngine.UI.Image>(), i => !i.raycastTarget);  // taps reach the map once it settles
         s.Do("press AddCoins", "press UnlockLevels");
         Assert.Contains("Coins: 130", s.Screen());
         Assert.Equal(11, Data(s).GetLastUnlockedLevel());
