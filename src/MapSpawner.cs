@@ -165,7 +165,7 @@ public class MapSpawner : MonoBehaviour {
             // is already on screen.
             if (lastSpawnedLevel % 20 == 0 && !bridgeSpawnedOnTop && !IsRiverSpawnedOnMap()) {
                 mapToDestroy = Instantiate(mapPrefabs[3], new Vector3(0, 0, 0), Quaternion.identity, mapParent);
-                if (lastSpawnedLevel == levelLimit && mapToDestroy.GetComponent<RiverLogic>() != null)
+                if (lastSpawnedLevel >= levelLimit && mapToDestroy.GetComponent<RiverLogic>() != null)
                     mapToDestroy.GetComponent<RiverLogic>().SetBridgeInvisible();
                 bridgeSpawnedOnTop = true;
             } else {
