@@ -300,7 +300,7 @@ public class Mission : MonoBehaviour
         AddReward();
 
         if (mission.type == TypeOfMission.Daily)
-            GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay = System.DateTime.Now.Day;
+            GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay = (System.DateTime.Now - System.DateTime.MinValue).Days;
 
         hasToClose = true;
     }

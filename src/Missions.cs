@@ -50,9 +50,8 @@ public class Missions : MonoBehaviour
         int subType = 0;
 
         // The daily mission takes priority once per calendar day, but only if no slot already
-        // holds it. Comparing only the day of the month means a change of month with the same day
-        // number counts as the same day.
-        if(save.dailyMissionDay != DateTime.Now.Day && isMissionSubTypeCorrent(8))
+        // holds it. The day is counted from DateTime.MinValue, so each date has its own number.
+        if(save.dailyMissionDay != (DateTime.Now - DateTime.MinValue).Days && isMissionSubTypeCorrent(8))
         {
             type = 8;
         } else

@@ -441,11 +441,11 @@ public class SaveData : MonoBehaviour
         foreach(Mission.MissionStruct item in missions)
         {
             // A Daily mission counts as complete whenever the stored day differs from today's day
-            // of the month, regardless of its progress.
+            // number, regardless of its progress.
             if(item.target <= item.targetState && item.type != Mission.TypeOfMission.Daily) return true;
             else if(item.type == Mission.TypeOfMission.Daily)
             {
-                if(dailyMissionDay != DateTime.Now.Day)
+                if(dailyMissionDay != (DateTime.Now - DateTime.MinValue).Days)
                 {
                     return true;
                 }

@@ -52,7 +52,7 @@ public class MissionsShopWheelTests
         Assert.Contains("Coins: 150\n", screen);
         Assert.Contains("XP: 10/100", screen);
         Assert.DoesNotContain("Log in today", screen);
-        Assert.Equal(DateTime.Now.Day, Data(s).dailyMissionDay);
+        Assert.Equal((DateTime.Now - DateTime.MinValue).Days, Data(s).dailyMissionDay);
         s.Do("press Back", "wait 3");
         Assert.False(Marker(s.Find<MissionPoint>()));
         Assert.Empty(Engine.Errors);
