@@ -90,12 +90,11 @@ public class SettingsPanel : Panel
         else //включить музыку
         {
             musicImage.sprite = musicOn;
-            // When the button muted the music, the first nonzero slider value clears that flag and
-            // stores nothing. The volume comes from ToggleMusic or a later slider change.
+            // When the button muted the music, the first nonzero slider value also clears that
+            // flag.
             if(data.GetMusic().mutedByButton)
                 data.SetMusicMutedByButton(false);
-            else
-                data.SetMusicVolume(musicSlider.value);
+            data.SetMusicVolume(musicSlider.value);
         }
     }
 
@@ -122,8 +121,7 @@ public class SettingsPanel : Panel
             soundImage.sprite = soundOn;
             if (data.GetSound().mutedByButton)
                 data.SetSoundMutedByButton(false);
-            else
-                data.SetSoundVolume(soundSlider.value);
+            data.SetSoundVolume(soundSlider.value);
         }
     }
 
