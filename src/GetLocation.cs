@@ -37,6 +37,7 @@ public class GetLocation : MonoBehaviour
         id = ID;
         this.X = X;
         this.Y = Y;
+        toAdd = "";
 
         location.GetStringWithID(GetComponent<TMP_Text>(), id, X, Y);
     }
@@ -63,6 +64,7 @@ public class GetLocation : MonoBehaviour
             location = GameObject.FindGameObjectWithTag("Localisation").GetComponent<Location>();
         }
         id = ID;
+        toAdd = "";
 
         location.GetStringWithID(GetComponent<TMP_Text>(), id, X, Y);
     }
