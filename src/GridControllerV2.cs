@@ -2298,6 +2298,7 @@ public class GridControllerV2 : MonoBehaviour
     /// </summary>
     public void DestroyJewelsInArea(PieceControllerV2 jewelToDestroy, PieceControllerV2 exceptJewel = null, bool destroyMainJewel = true, bool biggerExplosion = false, PieceControllerV2 jewelToDestroy2 = null)
     {
+        int firstTile = tilesToSubstract.Count;
         List<PieceControllerV2> matchedJewels = new List<PieceControllerV2>();
 
         int startPosrow = jewelToDestroy.position.x - 1;
@@ -2367,8 +2368,9 @@ public class GridControllerV2 : MonoBehaviour
         {
             Destroy(jewelToDestroy.gameObject);
         }
-        // Specials inside the blast are hit directly here, not only through their neighbours.
-        SubstractStone(tilesToSubstract);
+        // Specials inside this blast are hit directly here, not only through their neighbours;
+        // those of a blast that set this one off are not hit again.
+        SubstractStone(tilesToSubstract.GetRange(firstTile, tilesToSubstract.Count - firstTile));
 
         if (isCarpet)
         {
@@ -2388,6 +2390,7 @@ public class GridControllerV2 : MonoBehaviour
     /// </summary>
     public void DestroyJewelsHorizontal(PieceControllerV2 jewelToDestroy, PieceControllerV2 exceptJewel = null, bool destroyMainJewel = true, bool biggerExplosion = false)
     {
+        int firstTile = tilesToSubstract.Count;
         List<PieceControllerV2> matchedJewels = new List<PieceControllerV2>();
 
         int[] poses;
@@ -2428,7 +2431,7 @@ public class GridControllerV2 : MonoBehaviour
         {
             Destroy(jewelToDestroy.gameObject);
         }
-        SubstractStone(tilesToSubstract);
+        SubstractStone(tilesToSubstract.GetRange(firstTile, tilesToSubstract.Count - firstTile));
 
         if (isCarpet)
         {
@@ -2448,6 +2451,7 @@ public class GridControllerV2 : MonoBehaviour
     /// </summary>
     public void DestroyJewelsVertical(PieceControllerV2 jewelToDestroy, PieceControllerV2 exceptJewel = null, bool destroyMainJewel = true, bool biggerExplosion = false)
     {
+        int firstTile = tilesToSubstract.Count;
         List<PieceControllerV2> matchedJewels = new List<PieceControllerV2>();
 
         int[] poses;
@@ -2486,7 +2490,7 @@ public class GridControllerV2 : MonoBehaviour
         {
             Destroy(jewelToDestroy.gameObject);
         }
-        SubstractStone(tilesToSubstract);
+        SubstractStone(tilesToSubstract.GetRange(firstTile, tilesToSubstract.Count - firstTile));
 
         if (isCarpet)
         {
@@ -3177,7 +3181,9 @@ public class GridControllerV2 : MonoBehaviour
                     }
                     selectedPower.UsePower();
                     selectedPower.Select();
-                    DestroyJewelsHorizontal(clickedJewel);
+                    // The tapped piece counts as the row's others do, and a tapped dropper stays as they do.
+                    GS.SubstractJewelGoalByColor((int)clickedJewel.color);
+                    DestroyJewelsHorizontal(clickedJewel, null, !clickedJewel.IsJewelADropper());
                     DestroyNormalAndBackgroundSpecials();
                     CalculateJewelPositionStarter();
                     break;

@@ -25,6 +25,7 @@ public class PieceControllerV2 : MonoBehaviour
     public bool move = false;
     public bool destroyAfter = false;
     public bool vase = false;
+    private bool isDestroyed = false;
 
     private Vector3[] movePositions;
     private int positionIndex;
@@ -344,6 +345,9 @@ public class PieceControllerV2 : MonoBehaviour
     /// </summary>
     public void DestroyThisJewelExceptChangedJewel(PieceControllerV2 exceptJewel = null, bool destroyMainJewel = true, bool playAudio = true)
     {
+        // A piece already destroyed this frame (Destroy waits for the frame's end) is not hit again.
+        if (isDestroyed)
+            return;
         // This needs an object tagged "Sounds" with an AudioSource. It is looked up on every call.
         AudioSource audioSource = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
         // A special foreground absorbs the hit, and the piece itself is left untouched.
@@ -352,6 +356,7 @@ public class PieceControllerV2 : MonoBehaviour
             GCv2.levelGrid[position.x, position.y].SubstractStateFrom(2, false);
             return;
         }
+        isDestroyed = type == Type.None || (destroyMainJewel && IsJewelABomb());
 
         switch (type)
         {

@@ -168,13 +168,13 @@ public class TileInfoV2 : MonoBehaviour
     }
 
     /// <summary>
-    /// Each Stone entry loses one state per call and reports goal 6 every time, even if it does not
-    /// reach zero.
+    /// Each standing Stone entry loses one state per call and reports goal 6 every time, even if it
+    /// does not reach zero.
     /// </summary>
     public void SubstractStone(){
         for (int i = 0; i < tileSpecialObjects.Length; i++)
         {
-            if(tileSpecialObjects[i].name != "Stone")
+            if(tileSpecialObjects[i].name != "Stone" || !tileSpecialObjects[i].IsSpecial)
                 continue;
 
             if(tileSpecialObjects[i].partsEnd.Length == 0)

@@ -47,6 +47,7 @@ public class LevelRulesTests
         Assert.Equal("6V", At(Swipe("5 1 right", "3 2 6", "4 2 6", "6 2 6", "5 1 6").s, 5, 2));
         Assert.Equal("CB", At(Swipe("5 2 down", "6 0 6", "6 1 6", "6 3 6", "6 4 6", "5 2 6").s, 6, 2));
         Assert.Equal("6A", At(Swipe("6 3 left", "6 0 6", "6 1 6", "4 2 6", "5 2 6", "6 3 6").s, 6, 2));
+        Assert.Contains("goals: colour1 9", Swipe("5 2 down", "6 0 1", "6 1 1H", "5 2 1").s.Screen());   // the line bomb's row takes its match: three pieces count once
         Assert.Empty(Engine.Errors);
     }
 
@@ -131,6 +132,14 @@ public class LevelRulesTests
         screen = s.Do("swipe 7 4 left", "wait 1", "screen");                          // 1 1 1H down column 3: the bomb crosses row 7
         Assert.Contains("goals: stone done", screen);
 
+        s = Lv.Open(10);
+        g = s.Find<GridControllerV2>();
+        Lv.Paint(g, 0, Five.Take(7).ToArray());
+        Lv.Paint(g, 4, "# # # # # # # 1H");
+        Lv.Paint(g, 5, "# # # # # # 1");
+        s.Do("swipe 5 6 right", "wait 1");                                          // the bomb's row crosses two cages and no stone
+        Assert.Equal(0, g.GS.normalDestroyedTiles[1]);
+
         s = Lv.Open(12);
         Assert.Contains("goals: spreader 2", s.Screen());
         var (r, c, dir) = Lv.Swap(s.Find<GridControllerV2>(), true);
@@ -177,12 +186,18 @@ public class LevelRulesTests
         Assert.DoesNotContain("box", Lv.Cell(screen, 7, 0));
         Lv.Settle(s);
         var pieces = Lv.Pieces(g);
-        s.Do("press Power1", "tap 3 3", "wait 1");
-        Assert.Equal(Set(Row(3).Where(p => !pieces[p.Item1, p.Item2].IsJewelADropper())), Lv.Gone(g, pieces));
+        var d = Lv.Cells(g).First(p => pieces[p.r, p.c].IsJewelADropper());
+        s.Do("press Power1", $"tap {d.r} {d.c}", "wait 0.3");                          // a tapped dropper stays, as the row's others do
+        Assert.Equal(Set(Row(d.r).Where(p => !pieces[p.Item1, p.Item2].IsJewelADropper())), Lv.Gone(g, pieces));
         Lv.Settle(s);
         int c = Enumerable.Range(0, 7).First(i => g.piecesGrid[0, i].type == PieceControllerV2.Type.None);
         screen = s.Do("press Power2", $"tap 0 {c}", "wait 1", "screen");
         Assert.Equal("CB", Lv.Cell(screen, 0, c));
+
+        s = Lv.Open(1, boosters: new[] { "Slingshot" });
+        Lv.Paint(s.Find<GridControllerV2>(), 0, Calm);
+        Lv.Paint(s.Find<GridControllerV2>(), 3, "1 # 1");
+        Assert.Contains("goals: colour1 10", s.Do("press Power0", "tap 3 0", "wait 1", "screen"));  // the tapped piece counts with its row
         Assert.Empty(Engine.Errors);
     }
 
